@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Where the hood camera sits on the car.
+/// </summary>
+public class HoodCam : MonoBehaviour
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// A vehicle's data.
+/// </summary>
+public class Vehicle : MonoBehaviour
+{
+}
