@@ -384,8 +384,10 @@ public class CarGameManager : MonoBehaviour
             carController.useHandbrake = RCC_Settings.Instance.GameSettings.HandbrakeAsBrake;
             carController.canControl = true;
 
-            if (GameMode == GameSessionSettings.GameModes.Circle)
+            // Time mode's two mirrored slots are where LevelManager.LoadGhost puts the saved run.
+            if (GameMode == GameSessionSettings.GameModes.Time)
             {
+                saveThisToGhost = true;
                 StartCoroutine(StartRecord());
             }
         }
@@ -900,13 +902,13 @@ public class CarGameManager : MonoBehaviour
     public void MakeCarGhost(Ghost g)
     {
         ghost = g;
+        carController = GetComponent<RCC_CarControllerV3>();
         // Tuning values are all zero; only styling matters because physics is removed right after.
         Configure(ghost.StylingItems, new float[12]);
 
         PaintCarToGhost();
 
         print("Ghost 1");
-        carController = GetComponent<RCC_CarControllerV3>();
 
         carTransform = carController.chassis.transform;
 

@@ -145,6 +145,16 @@ public class GIFPlayer : MonoBehaviour {
         GetMoneyForShare();
     }
 
+    void Update()
+    {
+        // One frame every diff seconds of real time, looping.
+        if (play)
+        {
+            index = (int)((Time.realtimeSinceStartup - startTime) / diff) % sequence.Length;
+            destination.texture = sequence[index];
+        }
+    }
+
     public void Play()
     {
         destination.texture = sequence[0];

@@ -256,10 +256,11 @@ public class InputRecorder : MonoBehaviour
 
     private void OnTriggerEnter(Collider obj)
     {
-        // Crossing a Finish trigger stops sampling. Nothing here saves the samples afterwards.
-        if (obj.tag == "Finish")
+        // Crossing a Finish trigger ends the recording and saves the samples.
+        if (obj.tag == "Finish" && record)
         {
             record = false;
+            SaveData(Inputs2.ToArray());
         }
     }
 

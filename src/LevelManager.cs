@@ -282,7 +282,9 @@ public class LevelManager : MonoBehaviour
 
         // Drift points are capped at 100.
         driftPoints = driftPoints > 100 ? 100 : driftPoints;
-        // The short wait delays the finish screen for a quarter of a second after the finish.
+        // The board holds the rows before the short wait, so that a car finishing within it can
+        // update its time there; the wait delays the finish screen for a quarter of a second.
+        gameUI.UpdateResultsBoard(results);
         yield return new WaitForSeconds(0.25f);
         gameUI.ShowFinishUI(results, GameManager.Access.Player.DoBoostActive(), moneyPrize, xpPrize, driftPoints, isPlayerWinner, Racers[playerId].saveThisToGhost,settings.GameMode!= GameSessionSettings.GameModes.Bet,DifficultySettingAwalible);
         SocialManager.Access.LogEvent("Race finished", 0, new Dictionary<string, object>() {  {"Is player winner",isPlayerWinner.ToString() },
@@ -332,7 +334,8 @@ public class LevelManager : MonoBehaviour
         // Only cars that finish after the player update the opponent time display.
         if (FinishCarPosition != 0 && PlayerFinished)
         {
-            gameUI.UpdateOpponentTime(Mathf.Round(Racers[id].time * 100f)*0.01f, FinishCarPosition);
+            // Circle rows follow Racers, so a later finisher's time goes to its own row.
+            gameUI.UpdateOpponentTime(Mathf.Round(Racers[id].time * 100f)*0.01f, settings.GameMode == GameSessionSettings.GameModes.Circle ? id : FinishCarPosition);
         }
     }
 
@@ -588,13 +591,12 @@ public class LevelManager : MonoBehaviour
         {
             if (settings.GameMode == GameSessionSettings.GameModes.Gymkhana)
             {
-                // Gymkhana points drain at 10 per second and are floored to whole numbers, and the
+                // Gymkhana points drain at 10 per second and show floored to whole numbers, and the
                 // race ends when they fall below 1.
                 time -= Time.deltaTime*10;
-                time = Mathf.Floor(time);
                 if (Time.time-lastTimeUpdate > 0.05f && !PlayerFinished)
                 {
-                    gameUI.GameResultText.text = time.ToString();
+                    gameUI.GameResultText.text = Mathf.Floor(time).ToString();
                 }
                 if (time < 1)
                 {

@@ -36,9 +36,10 @@ public class RCC_AICarController : MonoBehaviour
 
         float angle = Mathf.Atan2(local.x, local.z) * Mathf.Rad2Deg;
         float share = Racer == RacerType.Beginner ? 0.85f : Racer == RacerType.Basic ? 0.93f : 1f;
-        bool sharp = Mathf.Abs(angle) > 45f && car.speed > 50f;
+        // The sharper the bend ahead, the slower it takes it: its share of top speed down to 40 km/h.
+        float limit = Mathf.Lerp(car.maxspeed * share, 40f, (Mathf.Abs(angle) - 10f) / 50f);
         car.steerInput = Mathf.Clamp(angle / 20f, -1f, 1f);
-        car.gasInput = sharp || car.speed > car.maxspeed * share ? 0f : 1f;
-        car.brakeInput = sharp ? 0.5f : 0f;
+        car.gasInput = car.speed < limit ? 1f : 0f;
+        car.brakeInput = car.speed > limit + 10f ? 0.5f : 0f;
     }
 }

@@ -34,6 +34,7 @@ public class RCC_CarControllerV3 : MonoBehaviour
     {
         rigid = GetComponent<Rigidbody>();
         delayed = new Queue<float[]>();
+        SetupCarSystems();
     }
 
     public void Init(CarGameManager manager)

@@ -44,6 +44,16 @@ namespace UnityEngine
 
         public static void RegisterScene(string name, Action build) => scenes[name] = build;
 
+        /// <summary>An object kept out of the scene, as a prefab asset is: nothing under it wakes or runs; Instantiate brings copies in.</summary>
+        public static GameObject Prefab(string name, params Type[] types)
+        {
+            var g = new GameObject(name, types.Contains(typeof(RectTransform)), true);
+            foreach (Type t in types)
+                if (t != typeof(RectTransform))
+                    g.AddComponent(t);
+            return g;
+        }
+
         public static void Run(int frames)
         {
             for (int i = 0; i < frames; i++)

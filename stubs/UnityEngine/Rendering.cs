@@ -91,66 +91,18 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer { }
 
+    /// <summary>A pixel buffer: one colour until a pixel of its own is set.</summary>
     public class Texture : Object
     {
-        public virtual int width { get; protected set; }
-        public virtual int height { get; protected set; }
-        internal virtual Color Sample(int x, int y) => Color.clear;
-    }
-
-    public static class Graphics
-    {
-        /// <summary>Copies source into dest, scaled to dest's size.</summary>
-        public static void Blit(Texture source, RenderTexture dest)
-        {
-            dest.Fill(source.Sample(0, 0));
-            for (int y = 0; y < dest.height; y++)
-                for (int x = 0; x < dest.width; x++)
-                    dest.SetPixel(x, y, source.Sample(x * source.width / dest.width, y * source.height / dest.height));
-        }
-    }
-
-    public class Texture2D : Texture
-    {
-        readonly Color[] pixels;
-
-        public Texture2D(int width, int height)
-        {
-            this.width = width;
-            this.height = height;
-            pixels = new Color[width * height];
-        }
-
-        public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
-        internal override Color Sample(int x, int y) => GetPixel(x, y);
-        public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color; }
-        public Color[] GetPixels() => (Color[])pixels.Clone();
-        public void Apply() { }
-
-        /// <summary>Copies a block of RenderTexture.active, or of the screen when none is active, to (destX, destY).</summary>
-        public void ReadPixels(Rect source, int destX, int destY)
-        {
-            RenderTexture from = RenderTexture.active ?? Screen.buffer;
-            for (int y = 0; y < (int)source.height; y++)
-                for (int x = 0; x < (int)source.width; x++)
-                    SetPixel(destX + x, destY + y, from.Sample((int)source.x + x, (int)source.y + y));
-        }
-    }
-
-    /// <summary>A pixel buffer that cameras render into; it holds one colour until a pixel is set.</summary>
-    public class RenderTexture : Texture
-    {
-        public static RenderTexture active;
         Color fill;
         Color[] pixels;
 
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
+        public virtual int width { get; protected set; }
+        public virtual int height { get; protected set; }
+        internal bool Uniform => pixels == null;
 
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
-        {
-            this.width = width;
-            this.height = height;
-        }
+        internal Color Sample(int x, int y) =>
+            pixels == null ? fill : pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
 
         internal void Fill(Color color)
         {
@@ -158,15 +110,67 @@ namespace UnityEngine
             pixels = null;
         }
 
-        internal override Color Sample(int x, int y) =>
-            pixels == null || x < 0 || y < 0 || x >= width || y >= height ? fill : pixels[y * width + x];
-
-        internal void SetPixel(int x, int y, Color color)
+        internal void Put(int x, int y, Color color)
         {
-            if (pixels == null)
-                pixels = Enumerable.Repeat(fill, width * height).ToArray();
-            if (x >= 0 && y >= 0 && x < width && y < height)
-                pixels[y * width + x] = color;
+            if (x < 0 || y < 0 || x >= width || y >= height)
+                return;
+            pixels ??= Enumerable.Repeat(fill, width * height).ToArray();
+            pixels[y * width + x] = color;
+        }
+
+        /// <summary>Copies a block of source to (destX, destY).</summary>
+        internal void Copy(Texture source, Rect block, int destX, int destY)
+        {
+            if (source.Uniform && destX <= 0 && destY <= 0 && block.width - destX >= width && block.height - destY >= height)
+                Fill(source.fill);
+            else
+                for (int y = 0; y < (int)block.height; y++)
+                    for (int x = 0; x < (int)block.width; x++)
+                        Put(destX + x, destY + y, source.Sample((int)block.x + x, (int)block.y + y));
+        }
+    }
+
+    public static class Graphics
+    {
+        /// <summary>Copies source into dest, scaled to dest's size.</summary>
+        public static void Blit(Texture source, RenderTexture dest)
+        {
+            if (source.Uniform)
+                dest.Fill(source.Sample(0, 0));
+            else
+                for (int y = 0; y < dest.height; y++)
+                    for (int x = 0; x < dest.width; x++)
+                        dest.Put(x, y, source.Sample(x * source.width / dest.width, y * source.height / dest.height));
+        }
+    }
+
+    public class Texture2D : Texture
+    {
+        public Texture2D(int width, int height)
+        {
+            this.width = width;
+            this.height = height;
+        }
+
+        public Color GetPixel(int x, int y) => Sample(x, y);
+        public void SetPixel(int x, int y, Color color) => Put(x, y, color);
+        public Color[] GetPixels() => Enumerable.Range(0, width * height).Select(i => Sample(i % width, i / width)).ToArray();
+        public void Apply() { }
+
+        /// <summary>Copies a block of RenderTexture.active, or of the screen when none is active, to (destX, destY).</summary>
+        public void ReadPixels(Rect source, int destX, int destY) => Copy(RenderTexture.active ?? Screen.buffer, source, destX, destY);
+    }
+
+    public class RenderTexture : Texture
+    {
+        public static RenderTexture active;
+
+        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
+
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
+        {
+            this.width = width;
+            this.height = height;
         }
     }
 
