@@ -26,9 +26,9 @@ public static class Scenes
     {
         Engine.Reset();
         Engine.DataPath = dataPath;
-        // The project's collision matrix: light obstacles (17) meet only each other.
+        // The project's collision matrix: light obstacles (17) meet only each other and the replay zones (18).
         for (int layer = 0; layer < 32; layer++)
-            Physics.IgnoreLayerCollision(17, layer, layer != 17);
+            Physics.IgnoreLayerCollision(17, layer, layer != 17 && layer != 18);
         Engine.RegisterScene(RaceScene, BuildRace);
         Engine.RegisterScene(GarageScene, BuildGarage);
         Engine.RegisterScene(LevelSelectScene, BuildLevelSelect);
@@ -162,6 +162,8 @@ public static class Scenes
         cam.tag = "MainCamera";
         cam.GetComponent<PostProcessVolume>().profile.AddSettings<MotionBlur>();
         (follow.cam, follow.zoom, follow.previz, follow.MinMaxOrtho) = (cam, true, true, new Vector2(20, 30));
+        // The stored view that a test drive reapplies (CarGameManager.InitForTesting); a race sets its own.
+        follow.CamType = CamFollow.CameraType.Reportage;
 
         Transform track = Make("Track", level).transform;
         Transform circle = Make("Circle spawn points", track).transform;
@@ -176,6 +178,7 @@ public static class Scenes
         var warning = Trigger<BoxCollider>("Road sign", track, new Vector3(0, 0, 40), new Vector3(30, 6, 2), typeof(Instructor)).GetComponent<Instructor>();
         (warning.Warning, warning.angle, warning.distance) = (Instructor.RoadType.Turn, 30, 100);
         var zone = Trigger<BoxCollider>("Replay zone", track, new Vector3(0, 0, 140), new Vector3(30, 6, 40), typeof(GifZone)).GetComponent<GifZone>();
+        zone.gameObject.layer = 18;
         zone.cams = new[] { ReplayCamera(track, new Vector3(15, 4, 120), false), ReplayCamera(track, new Vector3(-15, 6, 170), true) };
         for (int i = 0; i < 3; i++)
             Add<BoxCollider>("Crate " + i, track, typeof(Rigidbody), typeof(DynamicObstacle)).transform.localPosition = new Vector3(i * 4 - 4, 0.5f, 150);
@@ -294,6 +297,8 @@ public static class Scenes
         ui.gifPlayer.PauseIcon = Rect("Pause icon", ui.SmallGif.transform).gameObject;
         ui.gifPlayer.destination = Ui<RawImage>("Frame", ui.SmallGif.transform);
         ui.gifPlayer.fullGif = Ui<RawImage>("Big GIF", ui.SmallGif.transform, typeof(EasyTween));
+        // The big view waits see-through until the player opens it (GIFPlayer.PlayBigGif fades it to white).
+        ui.gifPlayer.fullGif.color = Color.clear;
         ui.gifPlayer.fullGif.gameObject.SetActive(false);
 
         // The driving controls come last: the bet screen hides the UI's last child.

@@ -288,9 +288,9 @@ public class CamFollow : MonoBehaviour
 	}
 	public void ChangeSlomoState(bool on, Image fadeim = null)
 	{
-		fade = fadeim;
 		if(on)
 		{
+			fade = fadeim;
 			inSlomoZone = true;
 			// Only one GoToSlomo runs at a time; entering again while busy just keeps inSlomoZone
 			// set.

@@ -331,8 +331,9 @@ public class LevelManager : MonoBehaviour
                 return;
             }
         }
-        // Only cars that finish after the player update the opponent time display.
-        if (FinishCarPosition != 0 && PlayerFinished)
+        // Only cars that finish after the player update the opponent time display; Time mode's
+        // board has no row for its ghost bot.
+        if (FinishCarPosition != 0 && PlayerFinished && settings.GameMode != GameSessionSettings.GameModes.Time)
         {
             // Circle rows follow Racers, so a later finisher's time goes to its own row.
             gameUI.UpdateOpponentTime(Mathf.Round(Racers[id].time * 100f)*0.01f, settings.GameMode == GameSessionSettings.GameModes.Circle ? id : FinishCarPosition);

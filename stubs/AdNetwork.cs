@@ -6,6 +6,12 @@ public static class AdNetwork
 {
 	static bool interstitial, rewardedVideo;
 
+	/// <summary>A fresh start of the game has no ads loaded.</summary>
+	internal static void Reset()
+	{
+		interstitial = rewardedVideo = false;
+	}
+
 	public static void LoadInterstitial()
 	{
 		interstitial = interstitial || Load("interstitial");

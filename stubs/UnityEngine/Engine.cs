@@ -90,6 +90,7 @@ namespace UnityEngine
             Input.EndFrame();
             RenderTexture.active = null;
             Application.internetReachability = NetworkReachability.NotReachable;
+            global::AdNetwork.Reset();
         }
 
         static void Frame()

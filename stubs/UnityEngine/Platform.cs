@@ -65,11 +65,12 @@ namespace UnityEngine
     public sealed class Ping
     {
         public static string Redirect = "127.0.0.1";
+        readonly System.Net.NetworkInformation.Ping sender = new System.Net.NetworkInformation.Ping();
         readonly Task<System.Net.NetworkInformation.PingReply> reply;
 
         public Ping(string address)
         {
-            reply = new System.Net.NetworkInformation.Ping().SendPingAsync(Redirect, 1000);
+            reply = sender.SendPingAsync(Redirect, 1000);
         }
 
         /// <summary>Waits for the answer the first time it is asked, so runs do not depend on the wall clock.</summary>
@@ -89,7 +90,7 @@ namespace UnityEngine
         }
 
         public int time => isDone ? (int)reply.Result.RoundtripTime : -1;
-        public void DestroyPing() { }
+        public void DestroyPing() => sender.Dispose();
     }
 
     public sealed class WWWForm
@@ -177,6 +178,7 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
+        // Editor gizmos: nothing is drawn.
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end) { }
     }

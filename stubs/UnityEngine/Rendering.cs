@@ -155,6 +155,7 @@ namespace UnityEngine
         public Color GetPixel(int x, int y) => Sample(x, y);
         public void SetPixel(int x, int y, Color color) => Put(x, y, color);
         public Color[] GetPixels() => Enumerable.Range(0, width * height).Select(i => Sample(i % width, i / width)).ToArray();
+        // Pixels are kept as they are set: nothing to upload.
         public void Apply() { }
 
         /// <summary>Copies a block of RenderTexture.active, or of the screen when none is active, to (destX, destY).</summary>
