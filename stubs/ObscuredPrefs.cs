@@ -44,11 +44,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 			return Prefs.TryGetValue(key, out value) ? value : null;
 		}
 
-		public static bool HasKey(string key)
-		{
-			return Prefs.ContainsKey(key);
-		}
-
 		public static void SetFloat(string key, float value)
 		{
 			Set(key, value.ToString("R", CultureInfo.InvariantCulture));
@@ -58,17 +53,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		{
 			string value = Get(key);
 			return value == null ? defaultValue : float.Parse(value, CultureInfo.InvariantCulture);
-		}
-
-		public static void SetInt(string key, int value)
-		{
-			Set(key, value.ToString(CultureInfo.InvariantCulture));
-		}
-
-		public static int GetInt(string key, int defaultValue = 0)
-		{
-			string value = Get(key);
-			return value == null ? defaultValue : int.Parse(value, CultureInfo.InvariantCulture);
 		}
 
 		public static void SetString(string key, string value)

@@ -450,7 +450,6 @@ namespace UnityEngine
         public static float unscaledTime => (float)Engine.unscaledTime;
         public static float realtimeSinceStartup => (float)Engine.unscaledTime;
         public static float timeSinceLevelLoad => (float)(Engine.time - Engine.levelLoadTime);
-        public static int frameCount => Engine.frame;
     }
 }
 
