@@ -26,6 +26,8 @@ public static class Scenes
     {
         Engine.Reset();
         Engine.DataPath = dataPath;
+        // Uploads go to the hosting replacement on this machine.
+        Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + GiphyServer.Start());
         // The project's collision matrix: light obstacles (17) meet only each other and the replay zones (18).
         for (int layer = 0; layer < 32; layer++)
             Physics.IgnoreLayerCollision(17, layer, layer != 17 && layer != 18);
@@ -318,15 +320,16 @@ public static class Scenes
     {
         var root = new GameObject("Garage");
         root.SetActive(false);
+        // The car and its focus points stand on the turntable; the camera's pivot stands beside it.
         Transform rotation = Make("Turntable", root.transform).transform;
-        Transform pivot = Make("Pivot", rotation, typeof(Garage)).transform;
+        Transform pivot = Make("Pivot", root.transform, typeof(Garage)).transform;
         var rig = Add<GarageCamera>("Camera rig", Make("Camera offset", pivot).transform);
         var cam = Add<Camera>("Garage camera", rig.transform);
         (cam.tag, cam.orthographic) = ("MainCamera", true);
         (rig.pivot, rig.RotationObject) = (pivot, rotation);
-        rig.CenterPosition = Point("Center", root.transform, new Vector3(0, 0.8f, 0));
-        rig.WheelsPosition = Point("Wheels", root.transform, new Vector3(-0.8f, 0.35f, 1.3f));
-        rig.TuningPosition = Point("Tuning", root.transform, new Vector3(0, 0.8f, -1));
+        rig.CenterPosition = Point("Center", rotation, new Vector3(0, 0.8f, 0));
+        rig.WheelsPosition = Point("Wheels", rotation, new Vector3(-0.8f, 0.35f, 1.3f));
+        rig.TuningPosition = Point("Tuning", rotation, new Vector3(0, 0.8f, -1));
         (rig.HoodPos, rig.RoofPos, rig.SpoilerPos) = (Point("Hood", root.transform, Vector3.zero), Point("Roof", root.transform, Vector3.zero), Point("Spoiler", root.transform, Vector3.zero));
 
         CarGameManager prefab = CarPrefab("Garage car", GameManager.Access.GetSessionSettings().carSettings.CarName);
@@ -339,6 +342,7 @@ public static class Scenes
         car.PaintItem(car.GetComponentInChildren<Wheels>().GetComponentsInChildren<DetailToPaint>(), settings.WheelsColor);
         pivot.GetComponent<Garage>().CurrentVehicle = car;
         root.SetActive(true);
+        car.transform.SetParent(rotation, false);
     }
 
     static void BuildLevelSelect()

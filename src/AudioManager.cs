@@ -14,7 +14,9 @@ public class AudioManager : MonoBehaviour
     {
         // A copy brought by a scene loaded again does not replace the one in use.
         if (Access == null)
+        {
             Access = this;
+        }
     }
 
     public void PlayRaceTrack()
@@ -28,8 +30,12 @@ public class AudioManager : MonoBehaviour
     {
         AudioListener.pause = pause;
         if (pause)
+        {
             Music.Pause();
+        }
         else
+        {
             Music.UnPause();
+        }
     }
 }

@@ -11,6 +11,8 @@ public class CircleCheckPoint : MonoBehaviour
     {
         CarGameManager car = c.GetComponentInParent<CarGameManager>();
         if (car != null && car.CompareTag("Player"))
+        {
             passed = true;
+        }
     }
 }

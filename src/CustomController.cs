@@ -12,6 +12,8 @@ public class CustomController : MonoBehaviour
     {
         int type = RCC_Settings.Instance.GameSettings.ControlType;
         for (int i = 0; i < Layouts.Length; i++)
+        {
             Layouts[i].SetActive(i == type);
+        }
     }
 }

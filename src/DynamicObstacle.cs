@@ -12,7 +12,9 @@ public class DynamicObstacle : MonoBehaviour
         gameObject.layer = 17;
         rb = GetComponent<Rigidbody>();
         if (rb == null)
+        {
             rb = gameObject.AddComponent<Rigidbody>();
+        }
     }
 
     void OnCollisionEnter(Collision collision)
@@ -26,6 +28,8 @@ public class DynamicObstacle : MonoBehaviour
     void FixedUpdate()
     {
         if (!rb.isKinematic)
+        {
             rb.velocity = rb.velocity * (1 - Time.fixedDeltaTime);
+        }
     }
 }

@@ -83,7 +83,9 @@ public class GameManager : MonoBehaviour
     public void SaveGhost(string scene)
     {
         if (ghost == null)
+        {
             return;
+        }
         ghost.positions = ghost.rotations = null;
         ghost.wheelsPos = ghost.wheelsRot = null;
         File.WriteAllText(GhostPath(scene), JsonSerializer.Serialize(ghost, json));
@@ -107,7 +109,9 @@ public class GameManager : MonoBehaviour
     public void CheckAdsAndHash()
     {
         if (Player.DoUseAds())
+        {
             AdNetwork.LoadInterstitial();
+        }
     }
 
     public void CheckVideoAds()

@@ -20,7 +20,9 @@ public static class GarageParts
         for (int i = 0; i < parts.Length; i++)
         {
             if (parts[i].activeSelf)
+            {
                 return parts[i].GetComponent<Renderer>().bounds.center;
+            }
         }
         return parts[0].transform.parent.position;
     }

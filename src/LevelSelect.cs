@@ -28,7 +28,9 @@ public class LevelSelect : MonoBehaviour
     {
         Level level = LevelsContent.transform.GetChild(index).GetComponent<Level>();
         if (!level.isAwalible)
+        {
             return;
+        }
         // Out of the list and beside LevelPosition, so that both positions are in one space;
         // Level.SetLastSibling puts it back.
         level.transform.SetParent(LevelPosition.parent, false);

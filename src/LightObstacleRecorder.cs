@@ -44,7 +44,9 @@ public class LightObstacleRecorder : MonoBehaviour
     {
         Stop();
         if (positions.Count == 0)
+        {
             return;
+        }
         frame = 0;
         playing = true;
         rb.velocity = Vector3.zero;
@@ -64,7 +66,9 @@ public class LightObstacleRecorder : MonoBehaviour
             transform.rotation = rotations[frame];
             frame++;
             if (frame == positions.Count)
+            {
                 Stop();
+            }
         }
     }
 }

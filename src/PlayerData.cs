@@ -50,7 +50,9 @@ public class PlayerData
     public bool BuyItem(int price)
     {
         if (money < price)
+        {
             return false;
+        }
         money -= price;
         return true;
     }

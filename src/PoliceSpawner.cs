@@ -24,7 +24,9 @@ public class PoliceSpawner : MonoBehaviour
         while (police.Count < maxCars)
         {
             while (!lm.game)
+            {
                 yield return null;
+            }
             Spawn(target, container, difficult, lm);
             yield return new WaitForSeconds(interval);
         }
@@ -53,13 +55,17 @@ public class PoliceSpawner : MonoBehaviour
     {
         t.gameObject.layer = 10;
         for (int i = 0; i < t.childCount; i++)
+        {
             SetLayer(t.GetChild(i));
+        }
     }
 
     public void FinishChase()
     {
         StopAllCoroutines();
         for (int i = 0; i < police.Count; i++)
+        {
             police[i].carController.canControl = false;
+        }
     }
 }

@@ -13,7 +13,9 @@ public class RPM : MonoBehaviour
     void Update()
     {
         if (vehicle == null)
+        {
             return;
+        }
         Gauge.fillAmount = vehicle.speed / vehicle.maxspeed;
         SpeedText.text = Mathf.Round(vehicle.speed).ToString();
     }

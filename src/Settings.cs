@@ -18,7 +18,9 @@ public class Settings : MonoBehaviour
     public void CheckEffects()
     {
         if (RCC_Settings.Instance.GameSettings.Effects)
+        {
             gameUI.CheckEffectsIsWorking();
+        }
     }
 
     /// <summary>
@@ -28,6 +30,8 @@ public class Settings : MonoBehaviour
     {
         RCC_Settings.Instance.GameSettings.Effects = false;
         for (int i = 0; i < EffectsTogglers.Length; i++)
+        {
             EffectsTogglers[i].SetActive(false);
+        }
     }
 }

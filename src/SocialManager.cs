@@ -12,7 +12,9 @@ public class SocialManager : MonoBehaviour
     {
         // A copy brought by a scene loaded again does not replace the one in use.
         if (Access == null)
+        {
             Access = this;
+        }
     }
 
     public void LogEvent(string name)

@@ -25,12 +25,6 @@ public static class GiphyServer
 		return ((IPEndPoint)listener.LocalEndpoint).Port;
 	}
 
-	public static void Stop()
-	{
-		if (listener != null) listener.Stop();
-		listener = null;
-	}
-
 	// One connection at a time, one request each.
 	static void Accept(TcpListener l)
 	{
@@ -43,7 +37,7 @@ public static class GiphyServer
 			}
 			catch (Exception)
 			{
-				return; // stopped
+				return;
 			}
 			using (client)
 				try

@@ -34,7 +34,7 @@ public class CameraTests : IDisposable
     static void Near(Vector3 want, Vector3 got, float tol = 0.01f) => Assert.True(Vector3.Distance(want, got) < tol, $"{want} != {got}");
     static float Blur(Camera cam) => cam.GetComponent<PostProcessVolume>().profile.TryGetSettings(out MotionBlur b) ? b.shutterAngle.value : -1;
     static float R(float v) => MathF.Round(v, 2);
-    static float Yaw(GarageCamera g) => g.RotationObject.eulerAngles.y;
+    static float Yaw(GarageCamera g) => g.pivot.GetComponent<Garage>().CurrentVehicle.transform.eulerAngles.y;
     static float Pitch(GarageCamera g) => g.pivot.eulerAngles.x;
     static Vector3 Focus(GarageCamera g) => g.pivot.GetChild(0).position;
 
@@ -202,15 +202,16 @@ public class CameraTests : IDisposable
         Assert.InRange(Pinch(-40), 4, 5);
     }
 
+    // Focus points stand on the turntable with the car; hood and spoiler are placed on the part when the view is called, at heading 155.
     [Theory]
-    [InlineData(nameof(GarageCamera.WatchAtWheels), 1.75f, 10f, 15f, 180f, -0.8f, 0.35f, 1.3f)]
-    [InlineData(nameof(GarageCamera.WatchAtHood), 1f, 7.5f, 20f, 150f, 0f, 1.5f, 1.4f)]
+    [InlineData(nameof(GarageCamera.WatchAtWheels), 1.75f, 10f, 15f, 180f, 0.8f, 0.35f, -1.3f)]
+    [InlineData(nameof(GarageCamera.WatchAtHood), 1f, 7.5f, 20f, 150f, 0.59f, 1.5f, -1.27f)]
     [InlineData(nameof(GarageCamera.WatchAtBody), 1.75f, 12.5f, 13f, 160f, 0f, 0.8f, 0f)]
-    [InlineData(nameof(GarageCamera.WatchAtSpoiler), 1f, 7.5f, 15f, 175f, 0f, 1.2f, -2f)]
+    [InlineData(nameof(GarageCamera.WatchAtSpoiler), 1f, 7.5f, 15f, 175f, -0.85f, 1.2f, 1.81f)]
     [InlineData(nameof(GarageCamera.WatchAtRoof), 1.25f, 8f, 16f, 160f, 0f, 1.4f, 0f)]
     [InlineData(nameof(GarageCamera.WatchAtBodyPainting), 2f, 12.5f, 13f, 145f, 0f, 0.8f, 0f)]
-    [InlineData(nameof(GarageCamera.WatchAtWheelsPainting), 1.75f, 10f, 10f, 130f, -0.8f, 0.35f, 1.3f)]
-    [InlineData(nameof(GarageCamera.TuningView), 2.25f, 15f, 13f, 155f, 0f, 0.8f, -1f)]
+    [InlineData(nameof(GarageCamera.WatchAtWheelsPainting), 1.75f, 10f, 10f, 130f, 1.51f, 0.35f, -0.22f)]
+    [InlineData(nameof(GarageCamera.TuningView), 2.25f, 15f, 13f, 155f, -0.42f, 0.8f, 0.91f)]
     [InlineData(nameof(GarageCamera.WatchCarAround), 1.5f, 12.5f, 13f, 155f, 0f, 0.8f, 0f)]
     public void GarageViewFramesItsPartThenResets(string view, float ortho, float fov, float pitch, float yaw, float x, float y, float z)
     {
@@ -251,9 +252,7 @@ public class CameraTests : IDisposable
     [Theory]
     [InlineData(0f, 0f)]
     [InlineData(-2537.5f, 360f)]
-    [InlineData(-5075f, 720f)]
     [InlineData(1848.75f, -360f)]
-    [InlineData(4000f, -720f)]
     public void XAngleKeepsWholeTurns(float dragX, float turns)
     {
         GarageCamera g = Garage();

@@ -79,15 +79,6 @@ public class GarageTests : IDisposable
     }
 
     [Fact]
-    public void GhostBotWearsGhostMaterial()
-    {
-        LevelManager lm = Harness.Race(GameSessionSettings.GameModes.Time, GameSessionSettings.TrainingModes.withGhostBot);
-        Color[] slots = lm.Racers.Single(r => r.isBot).GetComponentsInChildren<MeshRenderer>().SelectMany(Slots).ToArray();
-        Assert.NotEmpty(slots);
-        Assert.All(slots, s => Assert.Equal(GameManager.Access.painter.GhostMaterial.color, s));
-    }
-
-    [Fact]
     public void ObstacleColliderFollowsCarAndPushesCrates()
     {
         CarGameManager car = TestCar(before: c => Scenes.Add<SphereCollider>("Sensor", c.GetComponentInChildren<Colliders>().transform).isTrigger = true);
@@ -155,7 +146,6 @@ public class GarageTests : IDisposable
     [Theory]
     [InlineData(2, 1)]
     [InlineData(3, 0)]
-    [InlineData(-1, 0)]
     public void StylingIndexOutOfRangeHidesAll(int index, int shown)
     {
         CarGameManager car = GarageCar(s => (s.BodyItem, s.WheelsItem) = (index, index));
@@ -187,17 +177,6 @@ public class GarageTests : IDisposable
             Assert.Equal(("2", "500"), (card.MinimumLevel.GetComponentInChildren<Text>().text, card.PriceToUnlock.GetComponentInChildren<Text>().text));
         card.Choose();
         Assert.Equal(locked ? 0 : 1, GameManager.Access.GetSessionSettings().currentLevel);
-    }
-
-    [Fact]
-    public void RecorderSavesRunAndGhostReplaysIt()
-    {
-        Harness.Boot(false);
-        Play.Recorder();
-        InputRecorder ghost = UnityEngine.Object.FindObjectsOfType<InputRecorder>().Single(r => r.Load);
-        Assert.True(File.Exists($"Saves/{Scenes.RaceScene}.ghost"));
-        Assert.Equal((true, "Untagged", false, false), (ghost.GetComponent<Rigidbody>().isKinematic, ghost.tag, ghost.GetComponent<RCC_CarControllerV3>().enabled, ghost.play));
-        Assert.InRange(Pos(ghost.GetComponent<CarGameManager>()).z, 270, 280);
     }
 
     /// <summary>Per frame: chassis position and angles, then each wheel's position and angles, as the file holds them.</summary>

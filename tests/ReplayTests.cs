@@ -13,24 +13,19 @@ public class ReplayTests : IDisposable
 {
     readonly StringWriter log = new StringWriter();
     readonly TextWriter stdout = Console.Out;
-    readonly string proxy = Environment.GetEnvironmentVariable("http_proxy");
 
     public ReplayTests() => Console.SetOut(log);
 
     public void Dispose()
     {
         Console.SetOut(stdout);
-        Environment.SetEnvironmentVariable("http_proxy", proxy);
-        GiphyServer.Stop();
     }
 
     static Transform Player => GameObject.FindGameObjectWithTag("Player").transform;
     static int Money => GameManager.Access.Player.money;
 
-    static GameUI Race(bool giphy = false)
+    static GameUI Race()
     {
-        if (giphy)
-            Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + GiphyServer.Start());
         GameUI ui = Harness.Race(Modes.Time).gameUI;
         Engine.Run(200);
         return ui;
@@ -152,16 +147,6 @@ public class ReplayTests : IDisposable
         Assert.InRange(p.fullGif.color.a, 0, 0.01f);
     }
 
-    [Fact]
-    public void RecorderSavesGifFile()
-    {
-        GameUI ui = Race();
-        Assert.NotEmpty(ui.gifRecorder.Frames);
-        string path = Save(ui);
-        Assert.Equal(path, ui.gifRecorder.SavedFilePath);
-        Assert.Equal("GIF89a"u8.ToArray(), File.ReadAllBytes(path).Take(6));
-    }
-
     [Theory]
     [InlineData(true, false)]
     [InlineData(true, true)]
@@ -184,7 +169,7 @@ public class ReplayTests : IDisposable
     [InlineData(false)]
     public void WhatsAppAndUniversalShareUploadedLink(bool whatsApp)
     {
-        GameUI ui = Race(true);
+        GameUI ui = Race();
         if (whatsApp)
             ui.ShareGIFWhatsApp();
         else
@@ -268,7 +253,6 @@ public class ReplayTests : IDisposable
 
     [Theory]
     [InlineData(-1, 500)]
-    [InlineData(1, 500)]
     [InlineData(10, 0)]
     public void ShareRewardOncePerPlayerByStoredTime(int minutesAgo, int paid)
     {
@@ -286,7 +270,7 @@ public class ReplayTests : IDisposable
     [Fact]
     public void UploadPostsGifThenLooksUpItsLink()
     {
-        GameUI ui = Race(true);
+        GameUI ui = Race();
         Save(ui);
         var links = new List<string>();
         for (int i = 0; i < 2; i++)

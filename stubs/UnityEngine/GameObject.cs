@@ -16,7 +16,6 @@ namespace UnityEngine
         public int layer { get; set; }
         public Transform transform { get; }
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false, false) { }
 
         /// <summary>A RectTransform among the types takes the place of the Transform, as on UI objects.</summary>
@@ -37,7 +36,6 @@ namespace UnityEngine
             Engine.Register(this);
         }
 
-        public GameObject gameObject => this;
         public bool activeSelf => active;
         public bool activeInHierarchy => active && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
@@ -52,8 +50,6 @@ namespace UnityEngine
             active = value;
             Engine.Refresh(this, wasLive);
         }
-
-        public bool CompareTag(string t) => tag == t;
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
@@ -75,7 +71,6 @@ namespace UnityEngine
             return default;
         }
 
-        public Component GetComponent(Type type) => components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
 
         IEnumerable<GameObject> Descendants(bool includeInactive)
@@ -113,7 +108,6 @@ namespace UnityEngine
         public string tag { get => owner.tag; set => owner.tag = value; }
         public bool CompareTag(string t) => owner.tag == t;
         public T GetComponent<T>() => owner.GetComponent<T>();
-        public Component GetComponent(Type type) => owner.GetComponent(type);
         public T[] GetComponents<T>() => owner.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => owner.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => owner.GetComponentsInChildren<T>(includeInactive);
@@ -136,8 +130,6 @@ namespace UnityEngine
                     Engine.EnableChanged(this);
             }
         }
-
-        public bool isActiveAndEnabled => isEnabled && owner.Live;
     }
 
     public class MonoBehaviour : Behaviour
@@ -145,7 +137,6 @@ namespace UnityEngine
         public static void print(object message) => Debug.Log(message);
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
         public void StopAllCoroutines() => Engine.StopCoroutines(this);
 
         public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time, -1);

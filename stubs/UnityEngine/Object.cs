@@ -12,7 +12,7 @@ namespace UnityEngine
     public class Object
     {
         static int lastId;
-        [NonSerialized] internal readonly int id = ++lastId;
+        [NonSerialized] internal readonly int instanceId = ++lastId;
         [NonSerialized] internal bool destroyed;
         string objectName = "";
 
@@ -23,7 +23,7 @@ namespace UnityEngine
         public static bool operator ==(Object a, Object b) => Alive(a) || Alive(b) ? ReferenceEquals(a, b) : true;
         public static bool operator !=(Object a, Object b) => !(a == b);
         public override bool Equals(object o) => o is Object u ? this == u : o == null && !Alive(this);
-        public override int GetHashCode() => id;
+        public override int GetHashCode() => instanceId;
         public override string ToString() => name;
 
         public static T Instantiate<T>(T original) where T : Object => Clone(original, null, null, null);
@@ -95,7 +95,7 @@ namespace UnityEngine
                 return !t.GetElementType().IsArray && Serializable(t.GetElementType());
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
                 return Serializable(t.GetGenericArguments()[0]);
-            return (IsEngineType(t) && t.IsValueType) || (t.Attributes & TypeAttributes.Serializable) != 0 && !t.IsAbstract && !typeof(Delegate).IsAssignableFrom(t);
+            return (IsEngineType(t) && t.IsValueType) || t.IsDefined(typeof(SerializableAttribute), false) && !t.IsAbstract && !typeof(Delegate).IsAssignableFrom(t);
         }
 
         /// <summary>
@@ -109,7 +109,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || f.IsInitOnly)
+                    if (f.IsDefined(typeof(NonSerializedAttribute)) || f.IsInitOnly)
                         continue;
                     bool engine = IsEngineType(t);
                     if (!engine && (!Serializable(f.FieldType) || !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null))

@@ -7,9 +7,9 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+    public enum RigidbodyInterpolation { None }
+    public enum CollisionDetectionMode { Discrete }
+    public enum QueryTriggerInteraction { UseGlobal, Ignore }
 
     public class Rigidbody : Component
     {
@@ -19,16 +19,12 @@ namespace UnityEngine
         public bool useGravity = true;
         public RigidbodyInterpolation interpolation;
         public CollisionDetectionMode collisionDetectionMode;
-
-        public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
     }
 
     public struct Bounds
     {
         public Vector3 min, max;
         public Vector3 center => (min + max) * 0.5f;
-        public Vector3 size => max - min;
         public bool Intersects(Bounds b) =>
             min.x <= b.max.x && max.x >= b.min.x && min.y <= b.max.y && max.y >= b.min.y && min.z <= b.max.z && max.z >= b.min.z;
     }
@@ -101,7 +97,6 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Collider collider { get; internal set; }
         public Vector3 relativeVelocity { get; internal set; }
-        public Transform transform => gameObject.transform;
     }
 
     public struct RaycastHit
@@ -117,7 +112,6 @@ namespace UnityEngine
     {
         public int value;
         public static implicit operator int(LayerMask mask) => mask.value;
-        public static implicit operator LayerMask(int value) => new LayerMask { value = value };
     }
 
     public static class Physics
@@ -169,7 +163,7 @@ namespace UnityEngine
                         continue;
                     if (!bounds[i].Intersects(bounds[j]))
                         continue;
-                    var pair = a.id < b.id ? (a, b) : (b, a);
+                    var pair = a.instanceId < b.instanceId ? (a, b) : (b, a);
                     now.Add(pair);
                     if (touching.Contains(pair))
                         continue;

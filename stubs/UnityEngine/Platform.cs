@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public enum KeyCode { None = 0, O = 111 }
+    public enum KeyCode { O = 111 }
 
     public struct Touch
     {
@@ -89,7 +89,6 @@ namespace UnityEngine
             }
         }
 
-        public int time => isDone ? (int)reply.Result.RoundtripTime : -1;
         public void DestroyPing() => sender.Dispose();
     }
 
@@ -115,7 +114,7 @@ namespace UnityEngine
     /// <summary>An HTTP request; the standard http_proxy setting decides where it goes.</summary>
     public sealed class WWW
     {
-        readonly Task<(byte[] body, string error)> request;
+        readonly Task<byte[]> request;
 
         public WWW(string url) : this(url, null) { }
 
@@ -124,7 +123,7 @@ namespace UnityEngine
             request = Send(url, form);
         }
 
-        static async Task<(byte[], string)> Send(string url, WWWForm form)
+        static async Task<byte[]> Send(string url, WWWForm form)
         {
             string proxy = Environment.GetEnvironmentVariable("http_proxy");
             var handler = new HttpClientHandler { UseProxy = !string.IsNullOrEmpty(proxy), Proxy = string.IsNullOrEmpty(proxy) ? null : new WebProxy(proxy) };
@@ -132,19 +131,16 @@ namespace UnityEngine
             try
             {
                 HttpResponseMessage answer = form == null ? await client.GetAsync(url) : await client.PostAsync(url, form.Content());
-                byte[] body = await answer.Content.ReadAsByteArrayAsync();
-                return (body, answer.IsSuccessStatusCode ? null : (int)answer.StatusCode + " " + answer.ReasonPhrase);
+                return await answer.Content.ReadAsByteArrayAsync();
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                return (new byte[0], e.Message);
+                return new byte[0];
             }
         }
 
-        public bool isDone => request.IsCompleted;
-        public byte[] bytes => request.Result.body;
+        public byte[] bytes => request.Result;
         public string text => System.Text.Encoding.UTF8.GetString(bytes);
-        public string error => request.Result.error;
 
         internal void Wait() => request.Wait();
     }
@@ -161,11 +157,9 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public bool loop;
-        public float volume = 1;
         public bool isPlaying { get; private set; }
 
         public void Play() => isPlaying = clip != null;
-        public void Stop() => isPlaying = false;
         public void Pause() => isPlaying = false;
         public void UnPause() => isPlaying = clip != null;
     }

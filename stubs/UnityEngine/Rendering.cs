@@ -2,15 +2,14 @@
 // fills its target texture, or the screen, with its background colour at the end of a frame; textures
 // are real pixel buffers that can be read back.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
     [Flags]
-    public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
-    public enum LightShadows { None, Hard, Soft }
-    public enum RenderTextureFormat { Default, ARGB32 }
+    public enum DepthTextureMode { Depth = 1 }
+    public enum LightShadows { None, Hard }
+    public enum RenderTextureFormat { Default }
 
     public class Camera : Behaviour
     {
@@ -37,7 +36,6 @@ namespace UnityEngine
     public class Light : Behaviour
     {
         public float intensity = 1;
-        public Color color = Color.white;
         public LightShadows shadows;
     }
 
@@ -58,7 +56,6 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         public Shader shader;
         public Color color = Color.white;
 
@@ -69,22 +66,19 @@ namespace UnityEngine
             shader = source.shader;
             color = source.color;
             name = source.name;
-            floats = new Dictionary<string, float>(source.floats);
         }
 
-        public void SetFloat(string propertyName, float value) => floats[propertyName] = value;
-        public float GetFloat(string propertyName) => floats.TryGetValue(propertyName, out float v) ? v : 0;
+        // Nothing is drawn: shader values are not kept.
+        public void SetFloat(string propertyName, float value) { }
     }
 
     public class Renderer : Component
     {
         Material[] slots = new Material[0];
-        public bool enabled = true;
 
         /// <summary>A copy of the slots; assign the array back to change them.</summary>
         public Material[] sharedMaterials { get => (Material[])slots.Clone(); set => slots = (Material[])value.Clone(); }
         public Material[] materials { get => (Material[])slots.Clone(); set => slots = (Material[])value.Clone(); }
-        public Material material { get => slots.FirstOrDefault(); set => slots = new[] { value }; }
         /// <summary>No mesh: the bounds are the object's position.</summary>
         public Bounds bounds => new Bounds { min = transform.position, max = transform.position };
     }
@@ -153,7 +147,6 @@ namespace UnityEngine
         }
 
         public Color GetPixel(int x, int y) => Sample(x, y);
-        public void SetPixel(int x, int y, Color color) => Put(x, y, color);
         public Color[] GetPixels() => Enumerable.Range(0, width * height).Select(i => Sample(i % width, i / width)).ToArray();
         // Pixels are kept as they are set: nothing to upload.
         public void Apply() { }
@@ -205,13 +198,11 @@ namespace UnityEngine
     [Serializable]
     public struct Keyframe
     {
-        public float time, value, inTangent, outTangent;
-        public Keyframe(float time, float value, float inTangent = 0, float outTangent = 0)
+        public float time, value;
+        public Keyframe(float time, float value)
         {
             this.time = time;
             this.value = value;
-            this.inTangent = inTangent;
-            this.outTangent = outTangent;
         }
     }
 
@@ -222,16 +213,10 @@ namespace UnityEngine
 
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            float slope = (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0, slope), new Keyframe(timeEnd, valueEnd, slope, 0));
-        }
-
         public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
             new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
 
-        /// <summary>Hermite spline through the keys; clamped to the first and last key outside them.</summary>
+        /// <summary>Hermite spline with flat tangents through the keys; clamped to the first and last key outside them.</summary>
         public float Evaluate(float time)
         {
             if (keys == null || keys.Length == 0)
@@ -243,8 +228,8 @@ namespace UnityEngine
                 Keyframe a = keys[i - 1], b = keys[i];
                 if (time > b.time)
                     continue;
-                float dt = b.time - a.time, t = (time - a.time) / dt, t2 = t * t, t3 = t2 * t;
-                return (2 * t3 - 3 * t2 + 1) * a.value + (t3 - 2 * t2 + t) * dt * a.outTangent + (-2 * t3 + 3 * t2) * b.value + (t3 - t2) * dt * b.inTangent;
+                float t = (time - a.time) / (b.time - a.time), t2 = t * t, t3 = t2 * t;
+                return (2 * t3 - 3 * t2 + 1) * a.value + (-2 * t3 + 3 * t2) * b.value;
             }
             return keys[keys.Length - 1].value;
         }
