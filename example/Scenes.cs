@@ -28,6 +28,7 @@ public static class Scenes
         Engine.DataPath = dataPath;
         // Uploads go to the hosting replacement on this machine.
         Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + GiphyServer.Start());
+        WWW.TrustedRoot = GiphyServer.Certificate;
         // The project's collision matrix: light obstacles (17) meet only each other and the replay zones (18).
         for (int layer = 0; layer < 32; layer++)
             Physics.IgnoreLayerCollision(17, layer, layer != 17 && layer != 18);

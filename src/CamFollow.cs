@@ -320,8 +320,8 @@ public class CamFollow : MonoBehaviour
 		if(Time.time - lastShake > 1f)
 		{
 			float shakeVal = magnitude < 20f ? 0.2f : 0.4f;
-			// With a hood anchor assigned the influence is a third, e.g. 0.2 becomes about 0.067.
-			Vector3 influence = new Vector3(HoodCamPosition == null ? shakeVal : shakeVal / 3,  HoodCamPosition == null ? shakeVal : shakeVal / 3, HoodCamPosition == null ? shakeVal : shakeVal / 3);
+			// In the hood view the influence is a third, e.g. 0.2 becomes about 0.067.
+			Vector3 influence = new Vector3(CamType != CameraType.Hood ? shakeVal : shakeVal / 3,  CamType != CameraType.Hood ? shakeVal : shakeVal / 3, CamType != CameraType.Hood ? shakeVal : shakeVal / 3);
 			shaker.DefaultPosInfluence = influence;
 			shaker.DefaultRotInfluence =influence;
 			shaker.ShakeOnce(magnitude, 4.5f, 0.1f, 1f);
@@ -396,6 +396,7 @@ public class CamFollow : MonoBehaviour
     Vector3 refV, refR;
     float refF, refN;
     public bool isOrbit;
+    bool orbitChanging;
     public void GoOrgit()
     {
 		UnityEngine.Rendering.PostProcessing.MotionBlur blur;
@@ -443,7 +444,8 @@ public class CamFollow : MonoBehaviour
     IEnumerator OrbitCamChanger(OrbitCamSettings set, bool enter)
     {
         // The move lasts 1 real second; the snapshot is then applied exactly, which also covers
-        // any smoothing that has not settled.
+        // any smoothing that has not settled. The orbit key waits until it ends.
+        orbitChanging = true;
         float time = 1f;
         while(time > 0f)
         {
@@ -461,9 +463,13 @@ public class CamFollow : MonoBehaviour
             yield return new WaitForEndOfFrame();
         }
         set.SetupCam(cam);
+        orbitChanging = false;
         
         if(!enter)
         {
+            // GoOrgit froze the game; leaving orbit lets it run again unless it is paused.
+            if(!GameManager.Access.Pause)
+                Time.timeScale = 1f;
             orbitPivot.rotation = Quaternion.identity;
 			UnityEngine.Rendering.PostProcessing.MotionBlur blur;
 
@@ -515,7 +521,7 @@ public class CamFollow : MonoBehaviour
     float deltaY;
     void LateUpdate()
     {
-        if(Input.GetKeyDown(KeyCode.O))
+        if(Input.GetKeyDown(KeyCode.O) && !orbitChanging)
         {
             if(!isOrbit)
                 GoOrgit();

@@ -926,7 +926,11 @@ public class CarGameManager : MonoBehaviour
         Destroy(carController.RearLeftWheelCollider.gameObject);
         Destroy(carController.FrontLeftWheelCollider.gameObject);
         Destroy(carController.FrontRightWheelCollider.gameObject);
-        Destroy(GetComponentInChildren<Collider>());
+        // Wheel colliders count as colliders too, so every collider on the car goes.
+        foreach (Collider c in GetComponentsInChildren<Collider>())
+        {
+            Destroy(c);
+        }
 
         Destroy(carController);
         Destroy(GetComponent<Rigidbody>());

@@ -116,14 +116,14 @@ public class GIFPlayer : MonoBehaviour {
 
     public void GetMoneyForShare()
     {
-        // The default is now, so a first-ever share measures 0 minutes. It is not suppressed here,
-        // which lets the reward below be granted.
-        if((UnbiasedTime.Instance.Now() - ReadTimestamp("lastShare", UnbiasedTime.Instance.Now())).TotalMinutes > 5)
+        // A share within 5 minutes of the stored one is not paid; with none stored, the default
+        // lies far enough back for the first share to be paid.
+        if((UnbiasedTime.Instance.Now() - ReadTimestamp("lastShare", System.DateTime.MinValue)).TotalMinutes < 5)
         {
             WasShared = true;
         }
-        // Pays 500 at most once per instance, and only while under 5 minutes have passed since the
-        // stored share.
+        // Pays 500 at most once per instance, and only once 5 minutes have passed since the stored
+        // share.
         if (!WasShared)
         {
             WasShared = true;

@@ -129,6 +129,7 @@ public class GameUI : MonoBehaviour {
 		// than 256 of them is read as the post-processing stack failing on this device, so it is
 		// switched off.
 		bool IsEffectsOk = isEffectsWorking(tempTexture);
+		Destroy (tempTexture);
 		Camera.main.GetComponent<PostProcessLayer>().enabled = IsEffectsOk; 
 		if (!IsEffectsOk)
 		{
@@ -208,16 +209,15 @@ public class GameUI : MonoBehaviour {
 		HealthImage.fillAmount = 1; 
 		HealthImage.rectTransform.parent.GetComponent<Image>().enabled = true;
 		float tempTime = 5; 
-		// Runs until health drops to zero; the timer can only count down while health is below
-		// zero, a state in which this loop has already ended.
-		while (vehicleHealth > 0 && tempTime > 0)
+		// Runs until health has been at or below zero for 5 s, so the bar can ease down to empty.
+		while (tempTime > 0)
 		{
 			// Offsets map health 0..100 onto the bar: at 100 offsetMin is 0 and offsetMax is 10,
 			// at 0 offsetMin is 270 and offsetMax is 280. The lerp eases toward that target each
 			// frame.
 			HealthImage.rectTransform.offsetMin = Vector2.Lerp(HealthImage.rectTransform.offsetMin, new Vector2(-(vehicleHealth*2.7f - 270), 0), Time.deltaTime*3);
 			HealthImage.rectTransform.offsetMax = Vector2.Lerp(HealthImage.rectTransform.offsetMax, new Vector2(280-vehicleHealth*2.7f, 0), Time.deltaTime*3);
-			if (vehicleHealth < 0)
+			if (vehicleHealth <= 0)
 			{
 				tempTime -= Time.deltaTime; 
 			}
@@ -482,7 +482,7 @@ public class GameUI : MonoBehaviour {
 			};
 			return;
 		}
-		if (shareLink == null)
+		if (string.IsNullOrEmpty(shareLink))
 		{
 			Upload(()=>
 			{
@@ -516,7 +516,7 @@ public class GameUI : MonoBehaviour {
 			return;
 		}
 		Debug.Log("UploadWithotsave");
-		 if (shareLink == null)
+		 if (string.IsNullOrEmpty(shareLink))
 		{
 			Upload(()=>
 			{
@@ -555,7 +555,7 @@ public class GameUI : MonoBehaviour {
 		{
 			ResultInfo[i].SetActive(true);
 			Color pc = new Color(0.0880226418f ,0.676753998f ,0.313402444f ,1);
-			Sprite ps = Sprite.Create(new Texture2D(1, 1), new Rect(), Vector2.zero); 
+			Sprite ps = null; 
 
 			switch (results[i].icon){
 			case ResultInfoPanel.ResultIconType.Time: 
@@ -952,16 +952,26 @@ public class GameUI : MonoBehaviour {
 		form.AddField ("api_key", "YOUR_GIPHY_API_KEY");
 		form.AddBinaryData ("file", File.ReadAllBytes (gifRecorder.SavedFilePath));
 		form.AddField("tags", "racing,drift,rally,skidrally");
-		WWW www = new WWW ("http://upload.giphy.com/v1/gifs", form);
+		WWW www = new WWW ("https://upload.giphy.com/v1/gifs", form);
 		yield return www;
 		// Uploads the recorded GIF, then requests its record by the returned id to get the short
-		// link. Every later share reuses shareLink.
+		// link. Every later share reuses shareLink; a failed request ends the share.
+		if (!string.IsNullOrEmpty (www.error))
+		{
+			MNP.HidePreloader ();
+			yield break;
+		}
 		object response = Json.Deserialize (www.text);
 		Dictionary<string, object> responseObject = (Dictionary<string, object>)response;
 		Dictionary<string, object> data = (Dictionary<string, object>)responseObject ["data"];
 		string id = (string)data ["id"];
-		www = new WWW ("http://api.giphy.com/v1/gifs/" + id + "?api_key=YOUR_GIPHY_API_KEY");
+		www = new WWW ("https://api.giphy.com/v1/gifs/" + id + "?api_key=YOUR_GIPHY_API_KEY");
 		yield return www;
+		if (!string.IsNullOrEmpty (www.error))
+		{
+			MNP.HidePreloader ();
+			yield break;
+		}
 		response = Json.Deserialize (www.text);
 		responseObject = (Dictionary<string, object>)response;
 		data = (Dictionary<string, object>)responseObject ["data"];

@@ -25,7 +25,7 @@ public class Instructor : MonoBehaviour {
     {
         CarGameManager vehicle = c.GetComponentInParent<CarGameManager>();
         // Only the car tagged Player gets warnings, so bots and ghosts pass through silently.
-        if (vehicle.CompareTag(PlayerString))
+        if (vehicle != null && vehicle.CompareTag(PlayerString))
         {
             vehicle.lm.gameUI.SetNewWarning(Warning, angle, xAxis, distance);
         }

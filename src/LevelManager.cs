@@ -182,12 +182,11 @@ public class LevelManager : MonoBehaviour
                     opponentName = Racers[i].RacerName;
                     opponentResult = Mathf.Round(Racers[i].time * 100) * 0.01f;
                     // The player wins only by beating every opponent, and a tie still counts as a
-                    // win. The opponent rows use isPlayerWinner before it is set, so they are
-                    // always built with the winner flag true.
+                    // win. An opponent's row shows the winner flag when it beat the player.
                     if (opponentResult < playerResult) allWin = false;
                     // Row indices match Racers indices, so the player's own row is filled after
                     // the loop at playerId.
-                    results[i] = new GameUI.ResultInfoPanel(opponentName, opponentResult.ToString(), !isPlayerWinner, false, GameUI.ResultInfoPanel.ResultIconType.Time);
+                    results[i] = new GameUI.ResultInfoPanel(opponentName, opponentResult.ToString(), opponentResult < playerResult, false, GameUI.ResultInfoPanel.ResultIconType.Time);
                 }
                 isPlayerWinner = allWin;
                 GameManager.Access.Player.ChangeRating(isPlayerWinner ? 0.05f : -0.1f);
@@ -454,7 +453,7 @@ public class LevelManager : MonoBehaviour
                         carSetting = GameManager.Access.MakeBot(settings.carSettings, Mathf.Clamp(GameManager.Access.Player.GetRating() / 10, -0.05f, 0.5f));
                         CarPos = spawnpointCounts - 1 - CarPos;
                         LoadCar(carSetting.CarName, CarPos).MakeCarDrag(carSetting,false);
-                        gameUI.rpmPanel.vehicle = Racers[Racers.Count - 1].carController;
+                        gameUI.rpmPanel.vehicle = Racers[playerId].carController;
                         print("Enemy: "+carSetting.accelerationRating+" Player: "+settings.carSettings.accelerationRating);
                         gameUI.rpmPanel.transform.parent.gameObject.SetActive(true);
                         break;

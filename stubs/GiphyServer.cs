@@ -1,9 +1,14 @@
-// Stand-in for the GIF hosting service that GameUI.UploadGIF calls: a loopback HTTP server that WWW reaches as its http_proxy.
+// Stand-in for the GIF hosting service that GameUI.UploadGIF calls over HTTPS: a loopback server that WWW
+// reaches as its http_proxy. It takes the proxy's CONNECT and answers inside TLS under its own certificate.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -13,11 +18,23 @@ public static class GiphyServer
 	static TcpListener listener;
 	static readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
 
+	// A self-signed certificate for the service's hosts; the host trusts it through WWW.TrustedRoot.
+	public static X509Certificate2 Certificate { get; private set; }
+
 	// Listens on a port that the system picks and returns it.
 	public static int Start()
 	{
 		if (listener == null)
 		{
+			var names = new SubjectAlternativeNameBuilder();
+			names.AddDnsName("upload.giphy.com");
+			names.AddDnsName("api.giphy.com");
+			var request = new CertificateRequest("CN=GIF hosting replacement", ECDsa.Create(ECCurve.NamedCurves.nistP256), HashAlgorithmName.SHA256);
+			request.CertificateExtensions.Add(names.Build());
+			using (X509Certificate2 made = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(30)))
+			{
+				Certificate = X509CertificateLoader.LoadPkcs12(made.Export(X509ContentType.Pkcs12), null);
+			}
 			TcpListener l = listener = new TcpListener(IPAddress.Loopback, 0);
 			l.Start();
 			new Thread(() => Accept(l)) { IsBackground = true }.Start();
@@ -44,13 +61,13 @@ public static class GiphyServer
 				{
 					Serve(client.GetStream());
 				}
-				catch (IOException)
+				catch (Exception e) when (e is IOException || e is AuthenticationException)
 				{
 				}
 		}
 	}
 
-	static void Serve(NetworkStream stream)
+	static void Serve(Stream stream)
 	{
 		// Latin-1 keeps every byte as one char, so binary bodies survive string handling.
 		Encoding latin = Encoding.Latin1;
@@ -71,12 +88,29 @@ public static class GiphyServer
 			Match m = Regex.Match(head, @"content-length:\s*(\d+)", RegexOptions.IgnoreCase);
 			length = m.Success ? int.Parse(m.Groups[1].Value) : 0;
 		}
-		// The request line carries the absolute URL, as sent to a proxy.
 		string[] request = head.Split(' ');
+		// The tunnel to the service: everything after it is TLS.
+		if (request[0] == "CONNECT")
+		{
+			byte[] established = Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection Established\r\n\r\n");
+			stream.Write(established, 0, established.Length);
+			using (var tls = new SslStream(stream))
+			{
+				tls.AuthenticateAsServer(Certificate);
+				Serve(tls);
+			}
+			return;
+		}
 		string path = new Uri(new Uri("http://localhost"), request[1]).AbsolutePath.TrimEnd('/');
 		Match get = Regex.Match(path, "/v1/gifs/([^/]+)$");
 		string status = "200 OK", json;
-		if (request[0] == "POST" && path.EndsWith("/v1/gifs"))
+		// Plain HTTP is not served.
+		if (!(stream is SslStream))
+		{
+			status = "403 Forbidden";
+			json = "{\"meta\":{\"status\":403}}";
+		}
+		else if (request[0] == "POST" && path.EndsWith("/v1/gifs"))
 		{
 			string file = FormFile(head, latin.GetString(data.GetBuffer(), bodyStart, length));
 			string id = Guid.NewGuid().ToString("N").Substring(0, 16);

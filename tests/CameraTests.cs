@@ -176,6 +176,12 @@ public class CameraTests : IDisposable
         Near(pos, cam.transform.position);
         Near(rot * Vector3.forward, cam.transform.forward);
         Assert.Equal((25f, 1f, 50f, 270f), (cam.fieldOfView, cam.nearClipPlane, QualitySettings.shadowDistance, Blur(cam)));
+        // The game runs again and the camera follows the car.
+        Assert.Equal(1, Time.timeScale);
+        Vector3 camAt = cam.transform.position;
+        Scenes.Gas.Update(1);
+        Engine.Run(150);
+        Assert.True(Vector3.Distance(camAt, cam.transform.position) > 1);
     }
 
     [Fact]

@@ -100,6 +100,13 @@ public class RaceModeTests
         CarGameManager ghost = lm.Racers[0];
         Transform body = ghost.GetComponentInChildren<Bodies>().transform.parent;
         Assert.True(ghost.isGhost);
+        // A car with two body colliders keeps none as a ghost.
+        CarGameManager twoBodies = UnityEngine.Object.Instantiate(lm.AwalibleCars[0]);
+        Scenes.Add<BoxCollider>("Cabin collider", twoBodies.GetComponentInChildren<Colliders>().transform);
+        twoBodies.MakeCarGhost(GameManager.Access.GetGhost());
+        Engine.Run(1);
+        Assert.Empty(twoBodies.GetComponentsInChildren<Collider>());
+        UnityEngine.Object.Destroy(twoBodies.gameObject);
         Assert.Equal(1 - slot, lm.Racers[1].carPositionId);
         Assert.Equal(lm.spawnPoints[slot].position, body.position);
         Started(lm);
@@ -129,20 +136,22 @@ public class RaceModeTests
         CarGameManager bot = lm.Racers[1];
         Assert.Equal("Bot", bot.tag);
         Row(lm, 0, "You", lm.Racers[0].time, true, true);
-        Row(lm, 1, bot.RacerName, bot.time, true, false);
+        Row(lm, 1, bot.RacerName, bot.time, false, false);
         Paid(lm, "+600", "+120", "Winner,Winner");
         Assert.Equal(0.05f, PlayerData.Load().rating);
     }
 
     [Fact]
-    public void DragShowsOpponentRpmAndLossLowersRating()
+    public void DragShowsPlayerRpmAndLossLowersRating()
     {
         LevelManager lm = Started(Harness.Race(M.Drag));
-        CarGameManager bot = lm.Racers[1];
+        CarGameManager me = lm.Racers[0], bot = lm.Racers[1];
+        Scenes.Gas.Update(0.5f);
         Engine.Run(50);
         RPM rpm = lm.gameUI.rpmPanel;
         Assert.True(rpm.transform.parent.gameObject.activeSelf);
-        Assert.Equal((Mathf.Round(bot.carController.speed).ToString(), bot.carController.speed / bot.carController.maxspeed), (rpm.SpeedText.text, rpm.Gauge.fillAmount));
+        Assert.NotEqual(me.carController.speed, bot.carController.speed);
+        Assert.Equal((Mathf.Round(me.carController.speed).ToString(), me.carController.speed / me.carController.maxspeed), (rpm.SpeedText.text, rpm.Gauge.fillAmount));
         Assert.NotEqual("0", rpm.SpeedText.text);
         Play.DriveToPrizes(lm);
         Row(lm, 0, "You", lm.Racers[0].time, false, true);
@@ -174,8 +183,10 @@ public class RaceModeTests
         Play.DriveToPrizes(lm);
         Assert.True(Engine.RunUntil(() => lm.Racers.All(c => c.time < 999), 3000));
         Row(lm, 0, "You", lm.Racers[0].time, false, true);
+        // The winner flag goes to the cars that finished ahead of the player.
         for (int i = 1; i < 4; i++)
-            Row(lm, i, lm.Racers[i].RacerName, lm.Racers[i].time, true, false);
+            Row(lm, i, lm.Racers[i].RacerName, lm.Racers[i].time, lm.Racers[i].time < lm.Racers[0].time, false);
+        Assert.Contains(lm.Racers, c => c.time > lm.Racers[0].time);
         Paid(lm, "+184", "+120", "Drift");
     }
 

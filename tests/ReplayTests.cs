@@ -165,18 +165,39 @@ public class ReplayTests : IDisposable
     }
 
     [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void WhatsAppAndUniversalShareUploadedLink(bool whatsApp)
+    [InlineData(true, false)]
+    [InlineData(false, false)]
+    [InlineData(true, true)]
+    [InlineData(false, true)]
+    public void WhatsAppAndUniversalShareUploadedLink(bool whatsApp, bool saved)
     {
         GameUI ui = Race();
+        // A GIF saved before, never uploaded, is uploaded first.
+        if (saved)
+            Save(ui);
         if (whatsApp)
             ui.ShareGIFWhatsApp();
         else
             ui.ShareGIFUniversal();
         Assert.True(Engine.RunUntil(() => log.ToString().Contains("GIF shared Social=" + (whatsApp ? "WhatsApp" : "Univarsal")), 5000));
         Assert.True(File.Exists(ui.gifRecorder.SavedFilePath));
-        Assert.Matches(@"\[Share sheet\] " + (whatsApp ? "WhatsApp:" : "gif replay") + @" http://gph\.is/\w{16}", log.ToString());
+        Assert.Matches(@"\[Share sheet\] " + (whatsApp ? "WhatsApp:" : "(?i:gif replay)") + @" http://gph\.is/\w{16}", log.ToString());
+    }
+
+    [Fact]
+    public void FailedUploadHidesPreloaderAndSharesNothing()
+    {
+        GameUI ui = Race();
+        Save(ui);
+        var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        closed.Start();
+        Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + ((System.Net.IPEndPoint)closed.LocalEndpoint).Port);
+        closed.Stop();
+        ui.ShareGIFWhatsApp();
+        Engine.Run(20);
+        Assert.Empty(Engine.Errors);
+        Assert.EndsWith("[Preloader] hidden", log.ToString().Trim());
+        Assert.DoesNotContain("[Share sheet]", log.ToString());
     }
 
     [Fact]
@@ -253,7 +274,8 @@ public class ReplayTests : IDisposable
 
     [Theory]
     [InlineData(-1, 500)]
-    [InlineData(10, 0)]
+    [InlineData(10, 500)]
+    [InlineData(1, 0)]
     public void ShareRewardOncePerPlayerByStoredTime(int minutesAgo, int paid)
     {
         GIFPlayer p = Harness.Race(Modes.Time).gameUI.gifPlayer;

@@ -5,6 +5,8 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -114,7 +116,9 @@ namespace UnityEngine
     /// <summary>An HTTP request; the standard http_proxy setting decides where it goes.</summary>
     public sealed class WWW
     {
-        readonly Task<byte[]> request;
+        /// <summary>A root that HTTPS answers are trusted under beside the system's: the host points it at a replacement server on this machine.</summary>
+        public static X509Certificate2 TrustedRoot;
+        readonly Task<(byte[] body, string error)> request;
 
         public WWW(string url) : this(url, null) { }
 
@@ -123,24 +127,38 @@ namespace UnityEngine
             request = Send(url, form);
         }
 
-        static async Task<byte[]> Send(string url, WWWForm form)
+        static async Task<(byte[], string)> Send(string url, WWWForm form)
         {
             string proxy = Environment.GetEnvironmentVariable("http_proxy");
-            var handler = new HttpClientHandler { UseProxy = !string.IsNullOrEmpty(proxy), Proxy = string.IsNullOrEmpty(proxy) ? null : new WebProxy(proxy) };
+            var handler = new HttpClientHandler { UseProxy = !string.IsNullOrEmpty(proxy), Proxy = string.IsNullOrEmpty(proxy) ? null : new WebProxy(proxy), ServerCertificateCustomValidationCallback = Trusted };
             using var client = new HttpClient(handler) { Timeout = TimeSpan.FromSeconds(10) };
             try
             {
                 HttpResponseMessage answer = form == null ? await client.GetAsync(url) : await client.PostAsync(url, form.Content());
-                return await answer.Content.ReadAsByteArrayAsync();
+                return (await answer.Content.ReadAsByteArrayAsync(), answer.IsSuccessStatusCode ? null : (int)answer.StatusCode + " " + answer.ReasonPhrase);
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                return new byte[0];
+                return (new byte[0], e.Message);
             }
         }
 
-        public byte[] bytes => request.Result;
+        // The system's checks; where only the chain failed them, a chain to TrustedRoot passes.
+        static bool Trusted(HttpRequestMessage message, X509Certificate2 certificate, X509Chain chain, SslPolicyErrors errors)
+        {
+            if (errors != SslPolicyErrors.RemoteCertificateChainErrors || TrustedRoot == null)
+                return errors == SslPolicyErrors.None;
+            using var own = new X509Chain();
+            own.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
+            own.ChainPolicy.CustomTrustStore.Add(TrustedRoot);
+            own.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+            return own.Build(certificate);
+        }
+
+        public byte[] bytes => request.Result.body;
         public string text => System.Text.Encoding.UTF8.GetString(bytes);
+        /// <summary>Null when the answer came with a success status.</summary>
+        public string error => request.Result.error;
 
         internal void Wait() => request.Wait();
     }
