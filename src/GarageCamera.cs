@@ -56,7 +56,7 @@ public class GarageCamera : MonoBehaviour
     {
         // Leaving the zone restarts the idle timer, so the auto-spin waits another 3 seconds
         // before it starts.
-        this.LastPlayerInputTime = Time.timeSinceLevelLoad;
+        LastPlayerInputTime = Time.timeSinceLevelLoad;
         isPointerInZone = false;
     }
 
@@ -76,14 +76,14 @@ public class GarageCamera : MonoBehaviour
         Wheels
     }
 
-    Vector3 z2 = Vector3.zero;
+    Vector3 camPosVelocity = Vector3.zero;
 
     private void Awake()
     {
         startView = new Vector3(155, 10, 0);
         // Extra orthographic size picked from the screen aspect. Ratios just above 1.3 or between
         // 1.45 and 1.55 get 0.25, all others get 0.
-        ar = GetCamOrtho((float)Screen.width / (float)Screen.height);
+        extraOrtho = GetCamOrtho((float)Screen.width / Screen.height);
         g = pivot.GetComponent<Garage>();
         camPos = transform;
         camOffset = pivot.GetChild(0);
@@ -92,11 +92,11 @@ public class GarageCamera : MonoBehaviour
         // Starting the idle clock at 3.1 lets the auto-spin begin at once after load, because the
         // spin threshold in LateUpdate is 3.
         LastPlayerInputTime = 3.1f;
-        x = dif.x;
-        y = dif.y;
-        toOrtho = 2 + ar;
+        yaw = dif.x;
+        pitch = dif.y;
+        toOrtho = 2 + extraOrtho;
         toFOV = startFOV = 15;
-        startOrtho = 2 + ar;
+        startOrtho = 2 + extraOrtho;
         camPositionTarget = CenterPosition;
         // Picks a new small shake offset every 2 to 3 seconds. The int Range overload excludes 4.
         StartCoroutine(GetNewPos());
@@ -106,15 +106,15 @@ public class GarageCamera : MonoBehaviour
     {
         while (true)
         {
-            shakePos = UnityEngine.Random.insideUnitSphere * 0.05f;
-            yield return new WaitForSeconds(UnityEngine.Random.Range(2, 4));
+            shakePos = Random.insideUnitSphere * 0.05f;
+            yield return new WaitForSeconds(Random.Range(2, 4));
         }
     }
 
     public void resetView()
     {
       
-        this.LastPlayerInputTime = Time.timeSinceLevelLoad;
+        LastPlayerInputTime = Time.timeSinceLevelLoad;
         Focused = false;
         dif = new Vector3(startView.x + xAngle(), startView.y, startView.z);
         toOrtho = startOrtho;
@@ -138,7 +138,7 @@ public class GarageCamera : MonoBehaviour
         {
             camPositionTarget = TuningPosition;
             dif = new Vector3(155 + xAngle(), 13, 0);
-            toOrtho = 2.25f + ar;
+            toOrtho = 2.25f + extraOrtho;
         }
         else
             resetView();
@@ -150,7 +150,7 @@ public class GarageCamera : MonoBehaviour
         if (enter)
         {
             dif = new Vector3(155 + xAngle(), 13, 0);
-            toOrtho = 1.5f + ar;
+            toOrtho = 1.5f + extraOrtho;
             toFOV = 12.5f;
             camPositionTarget = CenterPosition;
         }
@@ -168,7 +168,7 @@ public class GarageCamera : MonoBehaviour
         if (Focused)
         {
             dif = new Vector3(155 + xAngle(), 13, 0);
-            toOrtho = 2.1f + ar;
+            toOrtho = 2.1f + extraOrtho;
             toFOV = 14.5f;
             camPositionTarget = CenterPosition;
         }
@@ -203,7 +203,7 @@ public class GarageCamera : MonoBehaviour
         {
             focus = FocusedOn.Wheels;
             dif = new Vector3(180 + xAngle(), 15, 0);
-            toOrtho = 1.75f + ar;
+            toOrtho = 1.75f + extraOrtho;
             toFOV = 10;
             camPositionTarget = WheelsPosition;
         }
@@ -220,7 +220,7 @@ public class GarageCamera : MonoBehaviour
             // since the last call is still framed.
             HoodPos.position = g.CurrentVehicle.Hoods.GetCenterPosition();
             dif = new Vector3(150 + xAngle(), 20, 0);
-            toOrtho = 1 + ar;
+            toOrtho = 1 + extraOrtho;
             toFOV = 7.5f;
             camPositionTarget = HoodPos;
         }
@@ -234,7 +234,7 @@ public class GarageCamera : MonoBehaviour
         {
             focus = FocusedOn.Body;
             dif = new Vector3(160 + xAngle(), 13, 0);
-            toOrtho = 1.75f + ar;
+            toOrtho = 1.75f + extraOrtho;
             toFOV = 12.5f;
             camPositionTarget = CenterPosition;
         }
@@ -249,7 +249,7 @@ public class GarageCamera : MonoBehaviour
             SpoilerPos.position = g.CurrentVehicle.Spoilers.GetCenterPosition();
             dif = new Vector3(175 + xAngle(), 15, 0);
             camPositionTarget = SpoilerPos;
-            toOrtho = 1f + ar;
+            toOrtho = 1f + extraOrtho;
             toFOV = 7.5f;
         }
         else
@@ -265,7 +265,7 @@ public class GarageCamera : MonoBehaviour
             dif = new Vector3(160 + xAngle(), 16, 0);
             camPositionTarget = RoofPos;
             toFOV = 8;
-            toOrtho = 1.25f + ar;
+            toOrtho = 1.25f + extraOrtho;
         }
         else
             resetView();
@@ -276,7 +276,7 @@ public class GarageCamera : MonoBehaviour
         if (setFixed)
         {
             dif = new Vector3(145 + xAngle(), 13, 0);
-            toOrtho = 2 + ar;
+            toOrtho = 2 + extraOrtho;
             toFOV = 12.5f;
             camPositionTarget = CenterPosition;
         }
@@ -288,7 +288,7 @@ public class GarageCamera : MonoBehaviour
         if (setFixed)
         {
             dif = new Vector3(130 + xAngle(), 10, 0);
-            toOrtho = 1.75f + ar;
+            toOrtho = 1.75f + extraOrtho;
             toFOV = 10;
             camPositionTarget = WheelsPosition;
         }
@@ -299,7 +299,7 @@ public class GarageCamera : MonoBehaviour
     #region Camera
     private Transform camOffset;
     private Transform camPos;
-    float ar;
+    float extraOrtho;
     Vector3 shakePos;
     Vector3 startPos;
     float startOrtho;
@@ -310,10 +310,10 @@ public class GarageCamera : MonoBehaviour
     float GetCamOrtho(float ar)
     {
         // Ratios near 16:9 (1.75 to 1.8) and 1.55 to 1.65 return 0, the same as the fallback.
-        if (ar > 1.75f && ar < (1.75f + 0.05f) || ar > (1.55f) && ar < (1.65f))
+        if (ar > 1.75f && ar < (1.75f + 0.05f) || ar > 1.55f && ar < 1.65f)
             return 0f;
         else
-            if (ar > (1.45f) && ar < (1.55f) || ar > (1.3f) && ar < (1.3f + 0.05f))
+            if (ar > 1.45f && ar < 1.55f || ar > 1.3f && ar < (1.3f + 0.05f))
             return 0.25f;
         else
             return 0;
@@ -323,7 +323,7 @@ public class GarageCamera : MonoBehaviour
 
     Vector3 z = Vector3.zero;
 
-    float temp;
+    float idleTime;
 
     private void LateUpdate()
     {
@@ -338,50 +338,50 @@ public class GarageCamera : MonoBehaviour
         // and angles keep running.
         if (!ViewMode)
         {
-            camPos.localPosition = Vector3.SmoothDamp(camPos.localPosition, new Vector3(shakePos.x, shakePos.y, CamDist), ref z2, 2);
-            camPos.localRotation = Quaternion.Euler(Mathf.SmoothDampAngle(camPos.localRotation.eulerAngles.x, shakePos.x , ref z4, 1),
-                Mathf.SmoothDampAngle(camPos.localRotation.eulerAngles.y, shakePos.y, ref z5, 1),
-                Mathf.SmoothDampAngle(camPos.localRotation.eulerAngles.z, shakePos.z,ref z6, 1));
+            camPos.localPosition = Vector3.SmoothDamp(camPos.localPosition, new Vector3(shakePos.x, shakePos.y, CamDist), ref camPosVelocity, 2);
+            camPos.localRotation = Quaternion.Euler(Mathf.SmoothDampAngle(camPos.localRotation.eulerAngles.x, shakePos.x , ref camRotVelocityX, 1),
+                Mathf.SmoothDampAngle(camPos.localRotation.eulerAngles.y, shakePos.y, ref camRotVelocityY, 1),
+                Mathf.SmoothDampAngle(camPos.localRotation.eulerAngles.z, shakePos.z,ref camRotVelocityZ, 1));
             if (!isPointerInZone && !StylingMode && !TuningMode)
             {
-                temp = Time.timeSinceLevelLoad - this.LastPlayerInputTime;
-                if (temp > 3)
+                idleTime = Time.timeSinceLevelLoad - LastPlayerInputTime;
+                if (idleTime > 3)
                 {
                     // The spin speeds up the longer the player is idle, capped at 2 degrees per
                     // second. Example: 15 s idle gives 1.5, and 20 s or more gives 2.
-                    dif.x += Time.deltaTime * Mathf.Clamp(temp / 10f, 0, 2);
+                    dif.x += Time.deltaTime * Mathf.Clamp(idleTime / 10f, 0, 2);
                 }
             }
         }
 
-        camOffset.position = Vector3.SmoothDamp(camOffset.position, camPositionTarget.position, ref e, 0.3f);
-        cam.orthographicSize = Mathf.SmoothDamp(cam.orthographicSize, toOrtho, ref zo, 0.3f);
-        cam.fieldOfView = Mathf.SmoothDamp(cam.fieldOfView, toFOV, ref zo1, 0.3f);
+        camOffset.position = Vector3.SmoothDamp(camOffset.position, camPositionTarget.position, ref focusVelocity, 0.3f);
+        cam.orthographicSize = Mathf.SmoothDamp(cam.orthographicSize, toOrtho, ref orthoVelocity, 0.3f);
+        cam.fieldOfView = Mathf.SmoothDamp(cam.fieldOfView, toFOV, ref fovVelocity, 0.3f);
         // Pitch stays between 1 and 55 degrees, so the camera never drops under the floor or goes
         // past overhead.
         if (dif.y < 1)
             dif.y = 1;
         if (dif.y > 55)
             dif.y = 55;
-        y = Mathf.SmoothDampAngle(y, dif.y, ref zo2, 0.3f);
-        x = Mathf.SmoothDampAngle(x, dif.x,ref zo3, 0.3f);
-        RotationObject.rotation = Quaternion.Euler(0, x, 0);
+        pitch = Mathf.SmoothDampAngle(pitch, dif.y, ref pitchVelocity, 0.3f);
+        yaw = Mathf.SmoothDampAngle(yaw, dif.x,ref yawVelocity, 0.3f);
+        RotationObject.rotation = Quaternion.Euler(0, yaw, 0);
         // Yaw is applied to RotationObject and pitch to the pivot, so the two axes never mix.
-        pivot.rotation = Quaternion.Euler(y, 155, 0);
+        pivot.rotation = Quaternion.Euler(pitch, 155, 0);
     }
     #endregion
-    float zo;
-    float zo1;
-    float y;
-    float x;
-    float zo2;
-    float zo3;
+    float orthoVelocity;
+    float fovVelocity;
+    float pitch;
+    float yaw;
+    float pitchVelocity;
+    float yawVelocity;
 
     Vector3 p;
 
-    float z4;
-    float z5;
-    float z6;
+    float camRotVelocityX;
+    float camRotVelocityY;
+    float camRotVelocityZ;
 
-    Vector3 e;
+    Vector3 focusVelocity;
 }
