@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using EZCameraShake;
 using UnityEngine.UI;
+using UnityEngine.Rendering.PostProcessing;
 public class CamFollow : MonoBehaviour
 {
 	public CameraType CamType;
@@ -34,8 +35,8 @@ public class CamFollow : MonoBehaviour
 	// Minimum and maximum field of view, clamp parameters.
 	public Vector2 MinMaxFOV = new Vector2(15f, 12.5f);
 
-	// Target FOV parameter.
-	float tof = 7f;
+	// Target orthographic size and FOV.
+	float toOrtho = 7f;
 	float fov = 15f;
 
 	//  A reference for the velocity of the followed vehicle, just for computing smooth y rotation angle of the camera.
@@ -90,7 +91,7 @@ public class CamFollow : MonoBehaviour
 		SetupRotation(gameSettings.GameSettings.CamRotationX,gameSettings.GameSettings.CamRotationY,gameSettings.GameSettings.CamRotationZ);
 		// Resets the FOV damping velocity so the new view does not inherit the previous zoom
 		// motion.
-		z4 = 0;
+		fovVelocity = 0;
 		ChangeShadows(gameSettings.GameSettings.Shadows);
 		switch(type)
 		{
@@ -105,7 +106,7 @@ public class CamFollow : MonoBehaviour
 				MinMaxFOV.x = 55f;
 				MinMaxFOV.y = 25f;
 				cam.fieldOfView = 25f;
-				tof = 25f;
+				toOrtho = 25f;
 				cam.nearClipPlane = 1f;
 				camZoomSpeed = 2f;
 				pivotTransform.rotation = Quaternion.Euler(0f, car.transform.rotation.eulerAngles.y, 0f);
@@ -129,10 +130,10 @@ public class CamFollow : MonoBehaviour
 			rotationSpeed = 0.1f;
 			cam.nearClipPlane = 0.1f;
 			newRotation = HoodCamPosition.rotation.eulerAngles;
-			temp = HoodCamPosition.position;
+			targetPosition = HoodCamPosition.position;
 			previzRotation = gameSettings.GameSettings.CamRotationY;
 			cam.fieldOfView = 60;
-			transform.position =temp;
+			transform.position =targetPosition;
 			transform.rotation = HoodCamPosition.rotation;
 				
 			break;	
@@ -144,7 +145,7 @@ public class CamFollow : MonoBehaviour
 				cam.GetComponent<Colorful.Pixelate>().enabled = false;
 				cam.orthographic = false;
 				cam.allowMSAA = true;
-				tof = 10f;
+				toOrtho = 10f;
 				rotationSpeed = 0.5f;
 				camOffsetDistance = 0.5f;
 				MinMaxFOV.x = 15f;
@@ -250,24 +251,24 @@ public class CamFollow : MonoBehaviour
 	IEnumerator GoToSlomo()
 	{
 		isBusy = true;
-		float temptof = cam.orthographicSize;
+		float tempOrtho = cam.orthographicSize;
 		float tempfov = cam.fieldOfView;
 		float temps = 0;
 		// Halved here and again after the loop, then multiplied by 4 at the end, so an
 		// uninterrupted run restores the value it started with (2 → 1 → 0.5 → 2).
 		camZoomSpeed /= 2;
 		StartCoroutine(SlomoEffect());
-		// While slow motion runs, tof and fov are pinned to the tightest zoom; the isBusy check in
-		// LateUpdate stops speed from overwriting them.
+		// While slow motion runs, toOrtho and fov are pinned to the tightest zoom; the isBusy check
+		// in LateUpdate stops speed from overwriting them.
 		while(inSlomoZone && !GameManager.Access.Pause)
 		{
 			Time.timeScale = Mathf.SmoothDamp(Time.timeScale, 0.25f, ref temps, 0.5f);
-			tof = MinMaxOrtho.x;
+			toOrtho = MinMaxOrtho.x;
 			fov = MinMaxFOV.y;
 			yield return null;
 		}
 		float time = 0.5f;
-		tof = temptof;
+		toOrtho = tempOrtho;
 		fov = tempfov;
 		camZoomSpeed /= 2;
 		temps = 0;
@@ -399,9 +400,9 @@ public class CamFollow : MonoBehaviour
     bool orbitChanging;
     public void GoOrgit()
     {
-		UnityEngine.Rendering.PostProcessing.MotionBlur blur;
+		MotionBlur blur;
 
-		cam.GetComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>().profile.TryGetSettings<UnityEngine.Rendering.PostProcessing.MotionBlur>(out blur);
+		cam.GetComponent<PostProcessVolume>().profile.TryGetSettings<MotionBlur>(out blur);
 		// Blur is disabled while the frozen scene is orbited and set back to 270 when leaving
 		// orbit.
 		blur.shutterAngle.value = 0;
@@ -412,8 +413,8 @@ public class CamFollow : MonoBehaviour
         // Yaw is stored in dif.x and pitch in dif.y; they are swapped back when the pivot rotation
         // is built.
         dif = new Vector3( orbitPivot.eulerAngles.y, orbitPivot.eulerAngles.x, orbitPivot.eulerAngles.z);
-        ox = dif.x;
-        oy = dif.y;
+        orbitYaw = dif.x;
+        orbitPitch = dif.y;
         deltaY = dif.y;
         toFOV = cam.fieldOfView;
         cam.transform.parent = orbitPivot;
@@ -471,9 +472,9 @@ public class CamFollow : MonoBehaviour
             if(!GameManager.Access.Pause)
                 Time.timeScale = 1f;
             orbitPivot.rotation = Quaternion.identity;
-			UnityEngine.Rendering.PostProcessing.MotionBlur blur;
+			MotionBlur blur;
 
-			cam.GetComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>().profile.TryGetSettings<UnityEngine.Rendering.PostProcessing.MotionBlur>(out blur);
+			cam.GetComponent<PostProcessVolume>().profile.TryGetSettings<MotionBlur>(out blur);
 			blur.shutterAngle.value = 270;
 
         }
@@ -501,17 +502,17 @@ public class CamFollow : MonoBehaviour
         toFOV = newFOV;
     }
     // Target position, hidden in the inspector.
-    Vector3 temp;
-	Vector3 tempz;
+    Vector3 targetPosition;
+	Vector3 pivotVelocity;
     // Target rotation, hidden in the inspector.
     Vector3 newRotation;
     private float refx1, refy1, refz1, refx2, refy2, refz2, refx3, refy3, refz3;
-    // Distance, hidden in the inspector.
-    float zo, z1, z2, z3, z4;
+    // Zoom damping velocities.
+    float orthoVelocity, fovVelocity;
     private float _x, _y, _z, refo, refo2;
     public float previzvalueX, previzvalueZ;
     float deltaMagnitudeDiff;
-    private float refFov, ox, oy, zo2, zo3;
+    private float refFov, orbitYaw, orbitPitch, orbitPitchVelocity, orbitYawVelocity;
     float toFOV;
     Transform orbitPivot;
     Vector3 mPos;
@@ -536,34 +537,34 @@ public class CamFollow : MonoBehaviour
             if(CamType == CameraType.Hood)
             {
                 newRotation = HoodCamPosition.rotation.eulerAngles;
-                temp = HoodCamPosition.position;
+                targetPosition = HoodCamPosition.position;
                 
                 
                 // Pitch and roll tilt by up to -3° at full steering lock, and yaw leads by half
                 // the wheel steer angle.
                 transform.rotation = Quaternion.Euler(Mathf.SmoothDampAngle(transform.rotation.eulerAngles.x,newRotation.x + (previzRotation ? -3f * Mathf.Abs(vehicle.FrontLeftWheelCollider.steerAngle / vehicle.orgSteerAngle) : 0f), ref refx2, rotationSpeed), Mathf.SmoothDampAngle(transform.rotation.eulerAngles.y,newRotation.y+ (previzRotation ? vehicle.FrontLeftWheelCollider.steerAngle / 2f : 0f), ref refy2, rotationSpeed),Mathf.SmoothDampAngle(transform.rotation.eulerAngles.z,newRotation.z + (previzRotation ? -3f * Mathf.Abs(vehicle.FrontLeftWheelCollider.steerAngle / vehicle.orgSteerAngle) : 0f), ref refz2, rotationSpeed));
-                transform.position = temp;
+                transform.position = targetPosition;
                 // t saturates at 10 speed units. MinMaxFOV.y is the low-speed value and x the
                 // high-speed value; for Hood, 5 gives 62.5 and 10 or more gives 65.
                 fov = Mathf.Lerp(MinMaxFOV.y, MinMaxFOV.x, r.velocity.magnitude * 0.1f);
-                cam.fieldOfView = Mathf.SmoothDamp(cam.fieldOfView, fov, ref z4, camZoomSpeed);
+                cam.fieldOfView = Mathf.SmoothDamp(cam.fieldOfView, fov, ref fovVelocity, camZoomSpeed);
             }
             else
             {
-                temp = new Vector3(car.position.x, car.position.y + 2, car.position.z);
+                targetPosition = new Vector3(car.position.x, car.position.y + 2, car.position.z);
             
                 if (zoom)
                 {
                     if(!isBusy)
                     {
                         // Same saturation as the hood FOV; for Classic (25 to 55), 5 gives 40.
-                        tof = Mathf.Lerp(MinMaxOrtho.x, MinMaxOrtho.y, r.velocity.magnitude * 0.1f);
+                        toOrtho = Mathf.Lerp(MinMaxOrtho.x, MinMaxOrtho.y, r.velocity.magnitude * 0.1f);
                         fov = Mathf.Lerp(MinMaxFOV.y, MinMaxFOV.x, r.velocity.magnitude * 0.1f);
                     }
                     if(cam.orthographic)
-                        cam.orthographicSize = Mathf.SmoothDamp(cam.orthographicSize, tof, ref z3, camZoomSpeed);
+                        cam.orthographicSize = Mathf.SmoothDamp(cam.orthographicSize, toOrtho, ref orthoVelocity, camZoomSpeed);
                     else
-                        cam.fieldOfView = Mathf.SmoothDamp(cam.fieldOfView, fov, ref z4, camZoomSpeed);
+                        cam.fieldOfView = Mathf.SmoothDamp(cam.fieldOfView, fov, ref fovVelocity, camZoomSpeed);
                 }
                 
                 
@@ -576,7 +577,7 @@ public class CamFollow : MonoBehaviour
                     // offset 0.3 = 24 becomes 20.
                     previzvalueX = Mathf.Abs(previzvalueX) > 20 ? 20 * (previzvalueX > 0 ? 1 : -1) : previzvalueX;
                     previzvalueZ = Mathf.Abs(previzvalueZ) > 20 ? 20 * (previzvalueZ > 0 ? 1 : -1) : previzvalueZ;
-                    temp += new Vector3(previzvalueX, 0f, previzvalueZ);
+                    targetPosition += new Vector3(previzvalueX, 0f, previzvalueZ);
                 }
 
 
@@ -596,7 +597,7 @@ public class CamFollow : MonoBehaviour
                 }
 
                 // Lerping position of the camera.
-                pivotTransform.position = Vector3.SmoothDamp(pivotTransform.position, temp, ref tempz, speed);
+                pivotTransform.position = Vector3.SmoothDamp(pivotTransform.position, targetPosition, ref pivotVelocity, speed);
             }
             
         }
@@ -661,9 +662,9 @@ public class CamFollow : MonoBehaviour
             {
                 dif.y = 55f;
             }
-            oy = Mathf.SmoothDampAngle(oy, dif.y, ref zo2, 0.3f, Mathf.Infinity, Time.unscaledDeltaTime);
-            ox = Mathf.SmoothDampAngle(ox, dif.x, ref zo3, 0.3f, Mathf.Infinity, Time.unscaledDeltaTime);
-            orbitPivot.rotation = Quaternion.Euler(oy,ox,orbitPivot.eulerAngles.z);
+            orbitPitch = Mathf.SmoothDampAngle(orbitPitch, dif.y, ref orbitPitchVelocity, 0.3f, Mathf.Infinity, Time.unscaledDeltaTime);
+            orbitYaw = Mathf.SmoothDampAngle(orbitYaw, dif.x, ref orbitYawVelocity, 0.3f, Mathf.Infinity, Time.unscaledDeltaTime);
+            orbitPivot.rotation = Quaternion.Euler(orbitPitch,orbitYaw,orbitPivot.eulerAngles.z);
         }
     }
     bool zooming;
