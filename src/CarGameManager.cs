@@ -86,7 +86,7 @@ public class CarGameManager : MonoBehaviour
     /// when this reaches 2.
     /// </summary>
     private int laps = -1;
-    private List<CarPositions> Inputs = new List<CarPositions>();
+    private List<CarPositions> RecordedPositions = new List<CarPositions>();
     private float lastTimeColliderTrigger = 0f;
     private float lastCarSmash;
     [HideInInspector]
@@ -301,7 +301,7 @@ public class CarGameManager : MonoBehaviour
         }
     }
 
-    private SavedDataToGame[] Inputs3;
+    private SavedDataToGame[] GhostFrames;
     private Transform[] WheelModels;
 
     /// <summary>
@@ -366,7 +366,7 @@ public class CarGameManager : MonoBehaviour
         if (isGhost)
         {
             // Plays every recorded frame once, one frame per physics step.
-            StartCoroutine(GhostPlay(Inputs3.Length));
+            StartCoroutine(GhostPlay(GhostFrames.Length));
         }
         //бот запускает свою игру
         else if (isBot)
@@ -938,7 +938,7 @@ public class CarGameManager : MonoBehaviour
         gameObject.tag = "Untagged";
         isGhost = true;
 
-        Inputs3 = GetData(
+        GhostFrames = GetData(
             g.positions,
             g.rotations,
             g.wheelsPos,
@@ -970,16 +970,16 @@ public class CarGameManager : MonoBehaviour
         float extraTime = 2f;
         while (isRacingNow || extraTime > 0)
         {
-            Inputs.Add(new CarPositions(carTransform.position, carTransform.rotation, carController.allWheelColliders));
+            RecordedPositions.Add(new CarPositions(carTransform.position, carTransform.rotation, carController.allWheelColliders));
             if (!isRacingNow) extraTime -= Time.deltaTime;
             yield return fu;
         }
-        if (saveThisToGhost) SaveData(Inputs.ToArray());
+        if (saveThisToGhost) SaveData(RecordedPositions.ToArray());
     }
 
     private void SaveData(CarPositions[] p)
     {
-        Ghost ghost = SaveNewGhost(Inputs.ToArray());
+        Ghost ghost = SaveNewGhost(p);
         ghost.time = time;
         ghost.CarPosition = carPositionId;
         ghost.Vehicle = Vehicle;
@@ -1072,12 +1072,12 @@ public class CarGameManager : MonoBehaviour
         WaitForFixedUpdate fu = new WaitForFixedUpdate();
         for (int i = 0; i < length; i++)
         {
-            carTransform.position = Inputs3[i].pos;
-            carTransform.rotation = Inputs3[i].rot;
+            carTransform.position = GhostFrames[i].pos;
+            carTransform.rotation = GhostFrames[i].rot;
             for (int j = 0; j < 4; j++)
             {
-                WheelModels[j].position = Inputs3[i].wheelsPos[j];
-                WheelModels[j].rotation = Inputs3[i].wheelsRot[j];
+                WheelModels[j].position = GhostFrames[i].wheelsPos[j];
+                WheelModels[j].rotation = GhostFrames[i].wheelsRot[j];
             }
 
             yield return fu;

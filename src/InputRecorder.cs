@@ -66,7 +66,7 @@ public class InputRecorder : MonoBehaviour
     }
 
     List<PlayerInput> Inputs = new List<PlayerInput>();
-    List<PlayerPositions> Inputs2 = new List<PlayerPositions>();
+    List<PlayerPositions> RecordedPositions = new List<PlayerPositions>();
     [System.Serializable]
     class Ghost
     {
@@ -80,7 +80,7 @@ public class InputRecorder : MonoBehaviour
     Vector3 startPos;
     Quaternion startRot;
     float time;
-    SavedDataToGame[] Inputs3;
+    SavedDataToGame[] GhostFrames;
     public bool record;
     public bool play;
     public bool Load;
@@ -241,14 +241,14 @@ public class InputRecorder : MonoBehaviour
         if (Load)
         {
             Ghost tempGhost = LoadData();
-            Inputs3 = GetData(tempGhost.positions, tempGhost.rotations, tempGhost.wheelsPos, tempGhost.wheelsRot);
+            GhostFrames = GetData(tempGhost.positions, tempGhost.rotations, tempGhost.wheelsPos, tempGhost.wheelsRot);
             // The ghost is kinematic, untagged and has its controller off, so physics, tag lookups
             // and input leave it alone while poses are set directly.
             GetComponent<Rigidbody>().isKinematic = true;
             gameObject.tag = "Untagged";
             carController.enabled = false;
             if (play)
-                StartCoroutine(Replay3());
+                StartCoroutine(ReplayGhost());
         }
     }
 
@@ -260,7 +260,7 @@ public class InputRecorder : MonoBehaviour
         if (obj.tag == "Finish" && record)
         {
             record = false;
-            SaveData(Inputs2.ToArray());
+            SaveData(RecordedPositions.ToArray());
         }
     }
 
@@ -269,17 +269,17 @@ public class InputRecorder : MonoBehaviour
     {
     }
 
-    IEnumerator Replay3()
+    IEnumerator ReplayGhost()
     {
         int i = 0;
-        while (i < Inputs3.Length && play)
+        while (i < GhostFrames.Length && play)
         {
-            car.position = Inputs3[i].pos;
-            car.rotation = Inputs3[i].rot;
+            car.position = GhostFrames[i].pos;
+            car.rotation = GhostFrames[i].rot;
             for (int j = 0; j < 4; j++)
             {
-                carController.allWheelColliders[j].wheelModel.transform.position = Inputs3[i].wheelsPos[j];
-                carController.allWheelColliders[j].wheelModel.transform.rotation = Inputs3[i].wheelsRot[j];
+                carController.allWheelColliders[j].wheelModel.transform.position = GhostFrames[i].wheelsPos[j];
+                carController.allWheelColliders[j].wheelModel.transform.rotation = GhostFrames[i].wheelsRot[j];
             }
             // Plays one saved frame per physics step, matching the FixedUpdate rate used when
             // recording.
@@ -290,20 +290,20 @@ public class InputRecorder : MonoBehaviour
         play = false;
     }
 
-    IEnumerator Replay2()
+    IEnumerator ReplayRecorded()
     {
         int i = 0;
-        while (i < Inputs2.Count && play)
+        while (i < RecordedPositions.Count && play)
         {
-            car.position = Inputs2[i].pos;
-            car.rotation = Inputs2[i].rot;
+            car.position = RecordedPositions[i].pos;
+            car.rotation = RecordedPositions[i].rot;
             for (int j = 0; j < 4; j++)
             {
-                carController.allWheelColliders[j].wheelModel.transform.position = Inputs2[i].wheelsPos[j];
-                carController.allWheelColliders[j].wheelModel.transform.rotation = Inputs2[i].wheelsRot[j];
+                carController.allWheelColliders[j].wheelModel.transform.position = RecordedPositions[i].wheelsPos[j];
+                carController.allWheelColliders[j].wheelModel.transform.rotation = RecordedPositions[i].wheelsRot[j];
             }
             // The final frame skips the wait, so play turns false in the same step.
-            if(i != Inputs2.Count -1)
+            if(i != RecordedPositions.Count -1)
             yield return new WaitForFixedUpdate();
             i++;
         }
@@ -316,8 +316,8 @@ public class InputRecorder : MonoBehaviour
         int i = 0;
         while (i < Inputs.Count && play)
         {
-            carController.gasInput = (Inputs[i].gasInput);
-            carController.brakeInput = (Inputs[i].brakeInput);
+            carController.gasInput = Inputs[i].gasInput;
+            carController.brakeInput = Inputs[i].brakeInput;
             carController.steerInput = Inputs[i].steerInput;
             carController.handbrakeInput = Inputs[i].handbrakeInput;
             yield return new WaitForFixedUpdate();
@@ -331,7 +331,7 @@ public class InputRecorder : MonoBehaviour
         if (record)
         {
             // One sample per physics step. A 50 Hz fixed step makes 50 samples a second.
-            Inputs2.Add(new PlayerPositions(car.position, car.rotation, carController.allWheelColliders));
+            RecordedPositions.Add(new PlayerPositions(car.position, car.rotation, carController.allWheelColliders));
         }
     }
 }
