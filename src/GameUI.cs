@@ -388,10 +388,10 @@ public class GameUI : MonoBehaviour {
 
 	public void ShareFromOverview ()
 	{
-		StartCoroutine(SS());
+		StartCoroutine(ShareScreenshot());
 	}
 
-	IEnumerator SS()
+	IEnumerator ShareScreenshot()
 	{
 		GetComponent<Canvas>().enabled = false;
 
@@ -402,11 +402,7 @@ public class GameUI : MonoBehaviour {
 		tempTexture.ReadPixels (new Rect(0, 0, Screen.width, Screen.height), 0, 0);
 		tempTexture.Apply ();
 		GetComponent<Canvas>().enabled = true;
-		UM_ShareUtility.ShareMedia("", string.Concat(new object[]
-                    {
-                        "#SkidRally",
-                        " http://racing-studio.example/needforskid"
-                    }), tempTexture);
+		UM_ShareUtility.ShareMedia("", "#SkidRally http://racing-studio.example/needforskid", tempTexture);
 		
 		Destroy (tempTexture);
 
@@ -428,14 +424,14 @@ public class GameUI : MonoBehaviour {
 		// With no saved file the recorder itself is passed; otherwise the saved path is.
 		if (string.IsNullOrEmpty(gifRecorder.SavedFilePath))
 		{
-			Share.Facebook(this.gifRecorder, "message", delegate (SA.Common.Models.Result obj)
+			Share.Facebook(gifRecorder, "message", delegate (SA.Common.Models.Result obj)
 			{
 				
 							GIfSharePrize();
 			});
 			return;
 		}
-		Share.Facebook(this.gifRecorder.SavedFilePath, "message", delegate (SA.Common.Models.Result obj)
+		Share.Facebook(gifRecorder.SavedFilePath, "message", delegate (SA.Common.Models.Result obj)
 		{
 			
 					GIfSharePrize();
@@ -447,14 +443,14 @@ public class GameUI : MonoBehaviour {
 		socialName = "Twitter";
 		if (string.IsNullOrEmpty(gifRecorder.SavedFilePath))
 		{
-			Share.Twitter(this.gifRecorder, "message", delegate (SA.Common.Models.Result obj)
+			Share.Twitter(gifRecorder, "message", delegate (SA.Common.Models.Result obj)
 			{
 				
 							GIfSharePrize();
 			});
 			return;
 		}
-		Share.Twitter(this.gifRecorder.SavedFilePath, "message", delegate (SA.Common.Models.Result obj)
+		Share.Twitter(gifRecorder.SavedFilePath, "message", delegate (SA.Common.Models.Result obj)
 		{
 			
 					GIfSharePrize();
@@ -554,33 +550,33 @@ public class GameUI : MonoBehaviour {
 		for (int i = 0; i < results.Length; i++)
 		{
 			ResultInfo[i].SetActive(true);
-			Color pc = new Color(0.0880226418f ,0.676753998f ,0.313402444f ,1);
-			Sprite ps = null; 
+			Color playerColor = new Color(0.0880226418f ,0.676753998f ,0.313402444f ,1);
+			Sprite icon = null; 
 
 			switch (results[i].icon){
 			case ResultInfoPanel.ResultIconType.Time: 
-				ps = TimeIcon; 
+				icon = TimeIcon; 
 				break;
 			case ResultInfoPanel.ResultIconType.DriftPoints:
-				ps = Drift;
+				icon = Drift;
 				break;
 			case ResultInfoPanel.ResultIconType.GymkhanaPoints:
-				ps = resultIcons[1];
+				icon = resultIcons[1];
 				break;
 			}
 			ResultInfo[i].GetComponent<Image>().enabled = results[i].isPlayer;
 			Text t = ResultInfo[i].transform.GetChild(0).GetComponent<Text>();
 			t.text = results[i].name;
-			t.color = results[i].isPlayer? pc: Color.black;
+			t.color = results[i].isPlayer? playerColor: Color.black;
 			t = ResultInfo[i].transform.GetChild(2).GetComponent<Text>();
 			// A result of "999" stands for no result yet and is shown as dashes.
 			t.text = results[i].result =="999"? " -  -  -" : results[i].result;
-			t.color = results[i].isPlayer? pc : Color.black;
+			t.color = results[i].isPlayer? playerColor : Color.black;
 			Image im = ResultInfo[i].transform.GetChild(1).GetComponent<Image>();
-			im.color = results[i].isPlayer? pc : Color.black;
-			im.sprite = ps;
+			im.color = results[i].isPlayer? playerColor : Color.black;
+			im.sprite = icon;
 			im = ResultInfo[i].transform.GetChild(3).GetComponent<Image>();
-			im.color = results[i].isPlayer? pc : Color.black;
+			im.color = results[i].isPlayer? playerColor : Color.black;
 			im.enabled = results[i].isWinner;
 
 		}
@@ -673,10 +669,10 @@ public class GameUI : MonoBehaviour {
 			Application.internetReachability == NetworkReachability.ReachableViaCarrierDataNetwork)
 		{
 			Ping ping = new Ping("8.8.8.8");
-			float tfc = 1.2f;
-			while (!ping.isDone && tfc > 0)
+			float timeLeft = 1.2f;
+			while (!ping.isDone && timeLeft > 0)
 			{
-				tfc -= Time.unscaledDeltaTime;
+				timeLeft -= Time.unscaledDeltaTime;
 				yield return null;
 			}
 			// Connection counts as present only if the ping answers within 1.2 s of unscaled time.
@@ -703,8 +699,8 @@ public class GameUI : MonoBehaviour {
 		}
 		else 
 		{
-			TotalXP.text = "+" + (XPPrize).ToString(); 
-			TotalMoney.text = "+" + (moneyPrize).ToString();
+			TotalXP.text = "+" + XPPrize.ToString(); 
+			TotalMoney.text = "+" + moneyPrize.ToString();
 		}
 
 		yield return new WaitForSeconds(1.25f);
@@ -737,13 +733,13 @@ public class GameUI : MonoBehaviour {
 		if (doUsingBoosters || (ShowAds && doHaveNetConnection))
 		{
 			prize = Instantiate<GameObject>(PrizePrefab, PrizePosition.transform);
-			float mp = GameManager.Access.Player.GetBoostMultiplier(ShowAds && doHaveNetConnection);
-			Sprite sp = XPBooster150; 
+			float multiplier = GameManager.Access.Player.GetBoostMultiplier(ShowAds && doHaveNetConnection);
+			Sprite boosterIcon = XPBooster150; 
 			// Multipliers of 2 and 2.5 have their own icons; any other value shows the 150 icon.
-			if (mp == 2) sp = XPBooster200; 
-			else if (mp == 2.5f) sp = XPBosster250; 
-			SetupPrize(prize,true,sp);
-			StartCoroutine(ShowPrizeCount(false, (int)((XPPrize+DriftPoints)*mp)));
+			if (multiplier == 2) boosterIcon = XPBooster200; 
+			else if (multiplier == 2.5f) boosterIcon = XPBosster250; 
+			SetupPrize(prize,true,boosterIcon);
+			StartCoroutine(ShowPrizeCount(false, (int)((XPPrize+DriftPoints)*multiplier)));
 			yield return new WaitForSeconds(0.25f);
 		}
 		
@@ -832,7 +828,7 @@ public class GameUI : MonoBehaviour {
 		UpdateResultsBoard(raceResults);
 		if (DifficultAwalible)
 		{
-			Difficult.value = (float)lm.getSessionSettings().Difficult;
+			Difficult.value = lm.getSessionSettings().Difficult;
 			Difficult.transform.parent.gameObject.SetActive(true);
 		}
 		StartCoroutine(GifShower());
@@ -961,8 +957,7 @@ public class GameUI : MonoBehaviour {
 			MNP.HidePreloader ();
 			yield break;
 		}
-		object response = Json.Deserialize (www.text);
-		Dictionary<string, object> responseObject = (Dictionary<string, object>)response;
+		Dictionary<string, object> responseObject = (Dictionary<string, object>)Json.Deserialize (www.text);
 		Dictionary<string, object> data = (Dictionary<string, object>)responseObject ["data"];
 		string id = (string)data ["id"];
 		www = new WWW ("https://api.giphy.com/v1/gifs/" + id + "?api_key=YOUR_GIPHY_API_KEY");
@@ -972,8 +967,7 @@ public class GameUI : MonoBehaviour {
 			MNP.HidePreloader ();
 			yield break;
 		}
-		response = Json.Deserialize (www.text);
-		responseObject = (Dictionary<string, object>)response;
+		responseObject = (Dictionary<string, object>)Json.Deserialize (www.text);
 		data = (Dictionary<string, object>)responseObject ["data"];
 		shareLink = (string)data ["bitly_gif_url"];
 		action.Invoke ();
