@@ -96,20 +96,20 @@ public class GIFPlayer : MonoBehaviour {
         PauseIcon.SetActive(false);
     }
 
-    DateTime ReadTimestamp(string key, System.DateTime def)
+    DateTime ReadTimestamp(string key, DateTime def)
     {
         var str = ObscuredPrefs.GetString(key, "0");
         // "0" is the default meaning no share stored yet. Any other stored value must parse as
         // long, or Convert throws.
-        var val = System.Convert.ToInt64(str);
+        var val = Convert.ToInt64(str);
         if (val == 0)
         {
             return def;
         }
-        return System.DateTime.FromBinary(val);
+        return DateTime.FromBinary(val);
     }
 
-    void WriteTimestamp(string key, System.DateTime time)
+    void WriteTimestamp(string key, DateTime time)
     {
         ObscuredPrefs.SetString(key, time.ToBinary().ToString());
     }
@@ -118,7 +118,7 @@ public class GIFPlayer : MonoBehaviour {
     {
         // A share within 5 minutes of the stored one is not paid; with none stored, the default
         // lies far enough back for the first share to be paid.
-        if((UnbiasedTime.Instance.Now() - ReadTimestamp("lastShare", System.DateTime.MinValue)).TotalMinutes < 5)
+        if((UnbiasedTime.Instance.Now() - ReadTimestamp("lastShare", DateTime.MinValue)).TotalMinutes < 5)
         {
             WasShared = true;
         }
@@ -160,7 +160,7 @@ public class GIFPlayer : MonoBehaviour {
         destination.texture = sequence[0];
         destination.SetNativeSize();
         destination.rectTransform.sizeDelta = new Vector2(750, 0);
-        GetComponent<AspectRatioFitter>().aspectRatio = (float)Screen.width / (float)Screen.height;
+        GetComponent<AspectRatioFitter>().aspectRatio = (float)Screen.width / Screen.height;
         play = true;
         startTime = Time.realtimeSinceStartup;
     }

@@ -202,18 +202,18 @@ public class GifZone : MonoBehaviour {
 
         if (!isRecording)
         {
-            CarGameManager temp = c.GetComponentInParent<CarGameManager>();
-            if (temp == null)
+            CarGameManager car = c.GetComponentInParent<CarGameManager>();
+            if (car == null)
                 return;
-            print("Temp is" + temp.gameObject.name);
-            if (temp.CompareTag(BetPlayerString)
-                || temp.CompareTag(PlayerString))
+            print("Temp is" + car.gameObject.name);
+            if (car.CompareTag(BetPlayerString)
+                || car.CompareTag(PlayerString))
             {
-                target = temp.transform;
+                target = car.transform;
                 if (!isrecorded)
                 {
                     isRecording = true;
-                    lm = temp.lm;
+                    lm = car.lm;
                     lm.gameUI.replayZones.Add(this);
                     // One recorder is attached to every racer that exists at entry time. Racers
                     // added later are not recorded.
@@ -246,11 +246,11 @@ public class GifZone : MonoBehaviour {
     {
         if (isRecording)
         {
-            CarGameManager temp = c.GetComponentInParent<CarGameManager>();
-            if (temp == null)
+            CarGameManager car = c.GetComponentInParent<CarGameManager>();
+            if (car == null)
                 return;
-            if (temp.CompareTag(BetPlayerString)
-                || temp.CompareTag(PlayerString))
+            if (car.CompareTag(BetPlayerString)
+                || car.CompareTag(PlayerString))
             {
                 StopRecord();
             }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityStandardAssets.CrossPlatformInput;
 using SmartLocalization;
+using CodeStage.AntiCheat.ObscuredTypes;
 
 public class LevelManager : MonoBehaviour
 {
@@ -140,7 +141,7 @@ public class LevelManager : MonoBehaviour
                 if (isPlayerWinner)
                 {
                     settings.BestResult = playerResult;
-                    CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetFloat(settings.saveName, playerResult);
+                    ObscuredPrefs.SetFloat(settings.saveName, playerResult);
                     // A run that sets a new best is not offered for saving as a ghost.
                     Racers[playerId].saveThisToGhost = false;
                 }
@@ -165,7 +166,7 @@ public class LevelManager : MonoBehaviour
                 if (isPlayerWinner)
                 {
                     settings.BestResult = playerResult;
-                    CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetFloat(settings.saveName, playerResult);
+                    ObscuredPrefs.SetFloat(settings.saveName, playerResult);
                     Racers[playerId].saveThisToGhost = false;
                 }
                 results[isPlayerWinner ? 0 : 1] = new GameUI.ResultInfoPanel(LanguageManager.Instance.GetTextValue("You"), playerResult.ToString(), isPlayerWinner, true, GameUI.ResultInfoPanel.ResultIconType.Time);
@@ -236,7 +237,7 @@ public class LevelManager : MonoBehaviour
                 if (isPlayerWinner)
                 {
                     settings.BestResult = playerResult;
-                    CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetFloat(settings.saveName, playerResult);
+                    ObscuredPrefs.SetFloat(settings.saveName, playerResult);
                 }
                 results[isPlayerWinner ? 0 : 1] = new GameUI.ResultInfoPanel(LanguageManager.Instance.GetTextValue("You"), playerResult.ToString(), isPlayerWinner, true, GameUI.ResultInfoPanel.ResultIconType.GymkhanaPoints);
                 results[isPlayerWinner ? 1 : 0] = new GameUI.ResultInfoPanel(opponentName, opponentResult.ToString(), !isPlayerWinner, false, GameUI.ResultInfoPanel.ResultIconType.GymkhanaPoints);
@@ -262,7 +263,7 @@ public class LevelManager : MonoBehaviour
                 if (isPlayerWinner)
                 {
                     settings.BestResult = playerResult;
-                    CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetFloat(settings.saveName, playerResult);
+                    ObscuredPrefs.SetFloat(settings.saveName, playerResult);
                 }
                 results[isPlayerWinner ? 0 : 1] = new GameUI.ResultInfoPanel(LanguageManager.Instance.GetTextValue("You"), playerResult.ToString(), isPlayerWinner, true, GameUI.ResultInfoPanel.ResultIconType.DriftPoints);
                 results[isPlayerWinner ? 1 : 0] = new GameUI.ResultInfoPanel(opponentName, opponentResult.ToString(), !isPlayerWinner, false, GameUI.ResultInfoPanel.ResultIconType.DriftPoints);
@@ -277,7 +278,7 @@ public class LevelManager : MonoBehaviour
         xpPrize = (int)(xpPrize * multiplyPrizes);
 
         // dMult is 0 in Bet mode, so no drift points are awarded there.
-        int driftPoints = ((int)(Racers[playerId].carController.driftCounter * 10)* dMult);
+        int driftPoints = (int)(Racers[playerId].carController.driftCounter * 10) * dMult;
 
         // Drift points are capped at 100.
         driftPoints = driftPoints > 100 ? 100 : driftPoints;
@@ -510,7 +511,7 @@ public class LevelManager : MonoBehaviour
                     Invoke("FadeOut", 0.5f);
                     cam.StartFollow(Racers[playerId].gameObject,false);
                 }
-                cam.ChangeView((CamFollow.CameraType)(GameSettings.GameSettings.CamType), false);
+                cam.ChangeView((CamFollow.CameraType)GameSettings.GameSettings.CamType, false);
                 Racers[playerId].bestTime = settings.BestResult;
                 gameUI.settings.Init();
                 gameUI.settings.CheckEffects();
