@@ -118,7 +118,7 @@ public class LevelManager : MonoBehaviour
         bool isPlayerWinner = false;
         string opponentName = string.Empty;
         float multiplyPrizes = 1;
-        int dMult = 1;
+        int driftMultiplier = 1;
         switch (settings.GameMode)
         {
             case GameSessionSettings.GameModes.Time:
@@ -195,7 +195,7 @@ public class LevelManager : MonoBehaviour
                 break;
             case GameSessionSettings.GameModes.Bet:
                 results = new GameUI.ResultInfoPanel[Racers.Count];
-                dMult = 0;
+                driftMultiplier = 0;
                 // Bet mode spawns exactly two cars, so 1 - playerId is the other racer.
                 opponentName = Racers[1 - playerId].RacerName;
                 // In Bet mode the player wins when the car the camera follows, the one bet on,
@@ -277,8 +277,8 @@ public class LevelManager : MonoBehaviour
         moneyPrize = (int)(moneyPrize * multiplyPrizes);
         xpPrize = (int)(xpPrize * multiplyPrizes);
 
-        // dMult is 0 in Bet mode, so no drift points are awarded there.
-        int driftPoints = (int)(Racers[playerId].carController.driftCounter * 10) * dMult;
+        // driftMultiplier is 0 in Bet mode, so no drift points are awarded there.
+        int driftPoints = (int)(Racers[playerId].carController.driftCounter * 10) * driftMultiplier;
 
         // Drift points are capped at 100.
         driftPoints = driftPoints > 100 ? 100 : driftPoints;
