@@ -253,7 +253,7 @@ public class CamFollow : MonoBehaviour
 		isBusy = true;
 		float tempOrtho = cam.orthographicSize;
 		float tempfov = cam.fieldOfView;
-		float temps = 0;
+		float timeScaleVelocity = 0;
 		// Halved here and again after the loop, then multiplied by 4 at the end, so an
 		// uninterrupted run restores the value it started with (2 → 1 → 0.5 → 2).
 		camZoomSpeed /= 2;
@@ -262,7 +262,7 @@ public class CamFollow : MonoBehaviour
 		// in LateUpdate stops speed from overwriting them.
 		while(inSlomoZone && !GameManager.Access.Pause)
 		{
-			Time.timeScale = Mathf.SmoothDamp(Time.timeScale, 0.25f, ref temps, 0.5f);
+			Time.timeScale = Mathf.SmoothDamp(Time.timeScale, 0.25f, ref timeScaleVelocity, 0.5f);
 			toOrtho = MinMaxOrtho.x;
 			fov = MinMaxFOV.y;
 			yield return null;
@@ -271,13 +271,13 @@ public class CamFollow : MonoBehaviour
 		toOrtho = tempOrtho;
 		fov = tempfov;
 		camZoomSpeed /= 2;
-		temps = 0;
+		timeScaleVelocity = 0;
 		// Cleared before the ramp back to normal speed, so a new zone can start GoToSlomo while
 		// the ramp still runs.
 		isBusy = false;
 		while(time > 0 && !GameManager.Access.Pause)
 		{
-			Time.timeScale = Mathf.SmoothDamp(Time.timeScale, 1, ref temps, 0.5f, Mathf.Infinity, Time.unscaledDeltaTime);
+			Time.timeScale = Mathf.SmoothDamp(Time.timeScale, 1, ref timeScaleVelocity, 0.5f, Mathf.Infinity, Time.unscaledDeltaTime);
 			// Counts down in scaled time, so while timeScale is below 1 the ramp lasts longer than
 			// 0.5 real seconds.
 			time -= Time.deltaTime;
